@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using ShoNS.Array;
+using ShoNS.MathematicalFunctions;
+
+using SimpleMatrix = MatrixInterf.SimpleMatrix;
+
+namespace Classifier
+{
+    /// <summary>
+    /// Holds sparse samples whose features take discrete integer values, with one label per sample.
+    /// Row order is set by the permutation array, shared with the data object.
+    /// </summary>
+    [Serializable]
+    public class SparseDiscreteDataSet : DataSet
+    {
+        #region Members
+
+        protected SparseDiscreteDataObject _dataObject;
+
+        #endregion
+
+        #region Constructors
+
+        public SparseDiscreteDataSet(SparseIntArray data, IArray<object> target, List<DiscreteFeature> discreteFeatureList) : base(target)
+        {
+            // Passes the base class's permutation array so the data object and the targets index
+            // rows through the same permutation.
+            this._dataObject = new SparseDiscreteDataObject(data, discreteFeatureList, this._permutationArray);
+        }
+
+        /// <summary>
+        /// This constructor gets the appropriate data subset from the given dataSet (using the rowPermutation), but only points
+        /// at the corresponding target subset (again using the rowPermutation).
+        /// </summary>
+        /// <param name="dataSet">the input data set</param>
+        /// <param name="rowPermutation">the row permutation of the data set/target</param>
+        public SparseDiscreteDataSet(SparseDiscreteDataSet dataSet, IntArray rowPermutation) : base(dataSet._target, rowPermutation)
+        {
+            // Shares the source's data object rather than copying it; the new row permutation is
+            // held only by this data set, not pushed into the shared data object.
+            this._dataObject = dataSet.DataObject as SparseDiscreteDataObject;
+        }
+
+        /// <summary>
+        /// Reuses the data object's own permutation, so targets must be indexed in that same row
+        /// space.
+        /// </summary>
+        public SparseDiscreteDataSet(SparseDiscreteDataObject dataObj, IArray<object> targets) : base(targets, dataObj.PermutationArray)
+        {
+            this._dataObject = dataObj;
+        }
+
+        public SparseDiscreteDataSet(SparseIntArray data, IArray<object> target, List<DiscreteFeature> discreteFeatureList, IntArray permutationArray)
+            : base(target, permutationArray)
+        {
+            this._dataObject = new SparseDiscreteDataObject(data, discreteFeatureList, this._permutationArray);
+        }
+        #endregion
+
+
+        #region Properties
+
+        public override DataObject DataObject
+        {
+            get
+            {
+                return this._dataObject;
+            }
+            set
+            {
+                this._dataObject = value as SparseDiscreteDataObject;
+            }
+        }
+
+        public override int NumSamples
+        {
+            get
+            {
+                // The data object's sample count and the target length must agree; this is checked
+                // only in debug builds.
+                Debug.Assert(this._dataObject.NumSamples == this._target.Length);
+                return this._dataObject.NumSamples;
+            }
+        }
+        public override int NumFeatures
+        {
+            get
+            {
+                return this._dataObject.NumFeatures;
+            }
+        }
+
+        public override int NumDim
+        {
+            get
+            {
+                return this._dataObject.NumDim;
+            }
+        }
+
+        #endregion
+
+        #region Methods
+
+        public void GetDataSample(int sampleNum, out IEnumerable<ArrayEntry<int>> dataSample, out object target)
+        {
+            dataSample = this._dataObject.GetDataSampleShallow(sampleNum);
+
+            // Targets are stored in unpermuted order, so the sample number is mapped through the
+            // permutation array first.
+            target = this._target[this._permutationArray[sampleNum]];
+        }
+
+        public override IntArray PermutationArray
+        {
+            set
+            {
+                // Sets both the data set and its data object to the same array, keeping sample
+                // lookups and target lookups aligned.
+                var tmpDataObj = this._dataObject;
+                this._permutationArray = value;
+                tmpDataObj.PermutationArray = value;
+            }
+        }
+
+        /// <summary>
+        /// Just for building binary classifiers on top of discrete data
+        /// </summary>
+        public SparseBinaryDataSet ConvertToSparseBinaryDataSet()
+        {
+            // The bool array has one column per dimension (NumDim), not one per feature, so each
+            // discrete value gets its own yes/no column.
+            var binaryDataArray = new SparseBoolArray(NumSamples, this.NumDim);
+
+            var binaryFeatures = new List<SparseBinaryFeature>();
+
+            int offset = 0;
+            
+            // 1 for each value for each discrete feature
+            foreach (var discreteFeature in this._dataObject.GetFeatures())
+            {
+                // make a shallow copy of the maps
+                Dictionary<string, int> descriptionToIndexMap = null;
+                // The maps are copied entry by entry so the binary feature gets its own
+                // dictionaries; a null map stays null.
+                if (discreteFeature.DescriptionToIndexMap != null)
+                {
+                    descriptionToIndexMap = new Dictionary<string, int>();
+                    foreach (var key in discreteFeature.DescriptionToIndexMap.Keys)
+                    {
+                        descriptionToIndexMap[key] = discreteFeature.DescriptionToIndexMap[key];
+                    }
+                }
+                Dictionary<int, string> indexToDescriptionMap = null;
+                if (discreteFeature.IndexToDescriptionMap != null)
+                {
+                    indexToDescriptionMap = new Dictionary<int, string>();
+                    foreach (var key in discreteFeature.IndexToDescriptionMap.Keys)
+                    {
+                        indexToDescriptionMap[key] = discreteFeature.IndexToDescriptionMap[key];
+                    }
+                }
+                // Each binary feature starts at the current offset and spans NumDataIndexes
+                // columns.
+                var binaryFeature = new SparseBinaryFeature(discreteFeature.Name, offset, discreteFeature.NumDataIndexes,
+                    discreteFeature.AllowNullValues, discreteFeature.AllowOutOfRangeValues, descriptionToIndexMap, indexToDescriptionMap);
+                binaryFeatures.Add(binaryFeature);
+                // The next feature starts where this feature's total index range ends, as given by
+                // TotalNumIndexes.
+                offset = discreteFeature.TotalNumIndexes;
+            }
+
+            // The bool array is created empty here and no values are copied into it before it is
+            // wrapped.
+            var dataObj = new SparseBinaryDataObject(binaryDataArray, binaryFeatures);
+            // The targets array is shared with the new data set, not copied.
+            var binaryDataSet = new SparseBinaryDataSet(dataObj, this._target);      
+            return binaryDataSet;
+        }
+
+        /// <summary>
+        /// Keeps only samples whose label is among desiredTargets, in their current order. Labels
+        /// are matched with Contains, so object equality decides a match; an empty list gives an
+        /// empty data set.
+        /// </summary>
+        public override DataSet GetSubDataSet(List<object> desiredTargets)
+        {
+            var rowPermutation = new List<int>();
+
+            var subStrings = new List<object>();
+
+            for (int sampleNum = 0; sampleNum < this.NumSamples; sampleNum++)
+            {
+                var tmpTarget = this.GetTarget(sampleNum);
+                if (desiredTargets.Contains(tmpTarget))
+                {
+                    // Stores the underlying row index so the data object can fetch the original
+                    // row.
+                    rowPermutation.Add(this._permutationArray[sampleNum]);
+                    subStrings.Add(tmpTarget);
+                }
+            }
+
+            // The new targets are packed densely, one per kept sample, in the same order as
+            // rowPermutation.
+            IArray<object> targetArray = new ObjArray(subStrings.Count);
+            for (int j = 0; j < subStrings.Count; j++)
+            {
+                targetArray[j] = subStrings[j];
+            }
+
+            var disDataObj = this.DataObject as SparseDiscreteDataObject;
+            var subDataObj = (SparseDiscreteDataObject)disDataObj.GetRowDataObject(rowPermutation);
+
+            var subDataSet = new SparseDiscreteDataSet(subDataObj, targetArray);
+
+            return subDataSet;                    
+        }
+
+
+        #endregion
+    }
+}
