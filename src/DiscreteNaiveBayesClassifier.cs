@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ShoNS.Array;
 using System.Diagnostics;
-using MatrixInterf;
 namespace Classifier
 {
     /// <summary>

@@ -1,6 +1,7 @@
 namespace Classifier
 {
   using System;
+  using System.Collections;
   using System.Collections.Generic;
   
 #region Dense Feature Classes
@@ -1023,6 +1024,186 @@ namespace Classifier
 
   } // end SparseContinuousDataObject
   
+  [Serializable]
+  public class SparseBinaryDataObject : DataObject
+  {
+    protected ShoNS.Array.SparseBoolArray _data;
+    protected List<SparseBinaryFeature> _sparseBinaryFeatureList;
+
+    public SparseBinaryDataObject(ShoNS.Array.SparseBoolArray data,
+        List<SparseBinaryFeature> sparseBinaryFeatureList)
+    {
+      _data = data;
+      _sparseBinaryFeatureList = sparseBinaryFeatureList;
+      _numDim = 0;
+
+      foreach(SparseBinaryFeature sbf in _sparseBinaryFeatureList)
+      {
+        _numDim += sbf.NumDim;
+      }
+
+      _permutationArray = new ShoNS.Array.IntArray(data.size0);
+      for(int i=0; i<_permutationArray.Length; i++)
+        _permutationArray[i] = i;
+    }
+
+    public SparseBinaryDataObject(ShoNS.Array.SparseBoolArray data,
+        List<SparseBinaryFeature> sparseBinaryFeatureList,
+        ShoNS.Array.IntArray permutationArray)
+    {
+      _data = data;
+      _sparseBinaryFeatureList = sparseBinaryFeatureList;
+      _numDim = 0;
+
+      foreach(SparseBinaryFeature sbf in _sparseBinaryFeatureList)
+      {
+        _numDim += sbf.NumDim;
+      }
+
+      _permutationArray = permutationArray;
+    }
+
+    public SparseBinaryDataObject(SparseBinaryDataObject dataObj, ShoNS.Array.IntArray permutationArray)
+    {
+      this._data = dataObj._data;
+      this._sparseBinaryFeatureList = dataObj._sparseBinaryFeatureList;
+      this._numDim = dataObj._numDim;
+      
+      this._permutationArray = permutationArray;
+    }
+
+    public override int NumSamples
+    {
+      get {return _permutationArray.Length;}
+    }
+
+    public override int NumFeatures
+    {
+      get {return _sparseBinaryFeatureList.Count;}
+    }
+
+    public override Feature GetFeature(int i)
+    {
+      return _sparseBinaryFeatureList[i];
+    }
+    
+    public IEnumerable<ShoNS.Array.ArrayEntry<bool> > GetDataSampleShallow(int sampleNum)
+    {
+        if(sampleNum > _permutationArray.Length)
+        {
+          Console.WriteLine("sampleNum = {0}, permutationArray length = {1}", sampleNum, _permutationArray.Length);
+          throw new ArgumentException("sampleNum too large");
+        }
+
+        return _data.RowElements(_permutationArray[sampleNum]);
+    }
+
+    public override DataObject GetRowDataObject(List<int> desiredRows)
+    {
+      // construct the data array
+      ShoNS.Array.SparseBoolArray tempData = _data.GetRowsSparse(desiredRows);
+
+      // construct the data object
+      SparseBinaryDataObject sbdo = new SparseBinaryDataObject(tempData, _sparseBinaryFeatureList);
+
+      return sbdo;
+    }
+  } // end SparseBinaryDataObject
+
+  /// <summary>
+  /// A data object made of several groups (data objects of any kind) over the same rows. The
+  /// groups hold the permutation; features count across the groups in order.
+  /// </summary>
+  [Serializable]
+  public class GeneralDataObject : DataObject
+  {
+    protected List<DataObject> _dataObjectList;
+
+    public GeneralDataObject(List<DataObject> dataObjectList)
+    {
+      _dataObjectList = dataObjectList;
+      _numDim = 0;
+
+      foreach(DataObject dataObject in _dataObjectList)
+      {
+        _numDim += dataObject.NumDim;
+      }
+    }
+
+    public List<DataObject> DataObjectList
+    {
+      get {return _dataObjectList;}
+    }
+
+    public override int NumSamples
+    {
+      get {return _dataObjectList[0].NumSamples;}
+    }
+
+    public override int NumFeatures
+    {
+      get
+      {
+        int numFeatures = 0;
+        foreach(DataObject dataObject in _dataObjectList)
+        {
+          numFeatures += dataObject.NumFeatures;
+        }
+        return numFeatures;
+      }
+    }
+
+    public override Feature GetFeature(int i)
+    {
+      foreach(DataObject dataObject in _dataObjectList)
+      {
+        if(i < dataObject.NumFeatures)
+          return dataObject.GetFeature(i);
+        i -= dataObject.NumFeatures;
+      }
+      throw new ArgumentException("feature number too large");
+    }
+
+    /// <summary>
+    /// One entry per group: the group's sample, as that group's GetDataSampleShallow gives it.
+    /// </summary>
+    public List<IEnumerable> GetDataSampleShallowList(int sampleNum)
+    {
+      List<IEnumerable> dataSampleList = new List<IEnumerable>();
+      foreach(DataObject dataObject in _dataObjectList)
+      {
+        switch(dataObject)
+        {
+          case DenseContinuousDataObject dcdo: dataSampleList.Add(dcdo.GetDataSampleShallow(sampleNum)); break;
+          case SparseContinuousDataObject scdo: dataSampleList.Add(scdo.GetDataSampleShallow(sampleNum)); break;
+          case DenseDiscreteDataObject dddo: dataSampleList.Add(dddo.GetDataSampleShallow(sampleNum)); break;
+          case SparseDiscreteDataObject sddo: dataSampleList.Add(sddo.GetDataSampleShallow(sampleNum)); break;
+          case SparseBinaryDataObject sbdo: dataSampleList.Add(sbdo.GetDataSampleShallow(sampleNum)); break;
+          default: throw new ArgumentException("Invalid DataObject");
+        }
+      }
+      return dataSampleList;
+    }
+
+    /// <summary>
+    /// The groups of the result share the first group's permutation array, as GeneralDataSet
+    /// requires.
+    /// </summary>
+    public override DataObject GetRowDataObject(List<int> desiredRows)
+    {
+      List<DataObject> rowDataObjectList = new List<DataObject>();
+      foreach(DataObject dataObject in _dataObjectList)
+      {
+        DataObject rowDataObject = dataObject.GetRowDataObject(desiredRows);
+        if(rowDataObjectList.Count > 0)
+          rowDataObject.PermutationArray = rowDataObjectList[0].PermutationArray;
+        rowDataObjectList.Add(rowDataObject);
+      }
+
+      return new GeneralDataObject(rowDataObjectList);
+    }
+  } // end GeneralDataObject
+
 
 #endregion
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MatrixInterf;
 using ShoNS.Array;
 using System.Diagnostics;
 using L1LR;

@@ -218,7 +218,7 @@ namespace Classifier
                 outValue = new DoubleArray(2);
                 outValue[1] = ys[i];
                 outValue[0] = 1 - ys[i];
-                clsOut.AppendRow(outValue);
+                clsOut.AddRow(outValue);
             }
             return clsOut;
         }

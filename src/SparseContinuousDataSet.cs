@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using ShoNS.Array;
-using ShoNS.MathematicalFunctions;
-
-using SimpleMatrix = MatrixInterf.SimpleMatrix;
 
 namespace Classifier
 {

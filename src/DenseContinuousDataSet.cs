@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using ShoNS.Array;
+
+namespace Classifier
+{
+    /// <summary>
+    /// Holds dense real-valued samples with one label per sample, indexed through a permutation
+    /// array shared with the data object.
+    /// </summary>
+    [Serializable]
+    public class DenseContinuousDataSet : DataSet
+    {
+        #region Members
+
+        protected DenseContinuousDataObject _dataObject;
+
+        #endregion
+
+        #region Constructors
+
+        public DenseContinuousDataSet(DenseContinuousDataObject dataObj, IArray<object> targets) : base(targets, dataObj.PermutationArray)
+        {
+            this._dataObject = dataObj;
+        }
+
+        #endregion
+
+
+        #region Properties
+
+        public override DataObject DataObject
+        {
+            get
+            {
+                return this._dataObject;
+            }
+            set
+            {
+                this._dataObject = value as DenseContinuousDataObject;
+            }
+        }
+
+        public override int NumSamples
+        {
+            get
+            {
+                return this._dataObject.NumSamples;
+            }
+        }
+
+        public override int NumFeatures
+        {
+            get
+            {
+                return this._dataObject.NumFeatures;
+            }
+        }
+
+        public override int NumDim
+        {
+            get
+            {
+                return this._dataObject.NumDim;
+            }
+        }
+
+        #endregion
+
+        #region Methods
+
+        public void GetDataSampleShallow(int sampleNum, out DoubleArray sample, out object target)
+        {
+            sample = this._dataObject.GetDataSampleShallow(sampleNum);
+            target = this._target[this._permutationArray[sampleNum]];
+        }
+
+        public override IntArray PermutationArray
+        {
+            set
+            {
+                // Updates the data set and data object together so rows and targets stay in step.
+                var tmpDataObj = this._dataObject;
+                this._permutationArray = value;
+                tmpDataObj.PermutationArray = value;
+            }
+        }
+
+        /// <summary>
+        /// Keeps samples whose label is in desiredTargets, matched by object equality, in current
+        /// order; an empty list gives an empty data set.
+        /// </summary>
+        public override DataSet GetSubDataSet(List<object> desiredTargets)
+        {
+            var rowPermutation = new List<int>();
+
+            var subStrings = new List<object>();
+
+            for (int sampleNum = 0; sampleNum < this.NumSamples; sampleNum++)
+            {
+                var tmpTarget = this.GetTarget(sampleNum);
+                if (desiredTargets.Contains(tmpTarget))
+                {
+                    rowPermutation.Add(this._permutationArray[sampleNum]);
+                    subStrings.Add(tmpTarget);
+                }
+            }
+
+            IArray<object> targetArray = new ObjArray(subStrings.Count);
+            for (int j = 0; j < subStrings.Count; j++)
+            {
+                targetArray[j] = subStrings[j];
+            }
+
+            var contDataObj = this.DataObject as DenseContinuousDataObject;
+            var subDataObj = (DenseContinuousDataObject)contDataObj.GetRowDataObject(rowPermutation);
+
+            var subDataSet = new DenseContinuousDataSet(subDataObj, targetArray);
+
+            return subDataSet;
+        }
+
+        #endregion
+    }
+}
