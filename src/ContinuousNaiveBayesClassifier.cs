@@ -144,12 +144,15 @@ namespace Classifier {
 
     public override double LogProbSampleGivenClass(DataObject dataObject, int sampleNum, object classNum) {
       double result = 0;
-      // Any other kind of data object gets a log probability of 0 without consulting a Gmm.
+      // A data object that is neither dense nor sparse continuous gets a log probability of 0
+      // without consulting a Gmm.
       if (dataObject is DenseContinuousDataObject) {
         DenseContinuousDataObject denseContinuousDataObject = dataObject as DenseContinuousDataObject;
         DoubleArray xVal;
         xVal = denseContinuousDataObject.GetDataSampleShallow(sampleNum);
         result = _Gmm[classNum].LogLikelihood(xVal, true);
+      } else if (dataObject is SparseContinuousDataObject) {
+        result = _Gmm[classNum].LogLikelihood((dataObject as SparseContinuousDataObject).GetDataSampleDeep(sampleNum), true);
       }
       return result;
     }
@@ -161,7 +164,7 @@ namespace Classifier {
       int maxProbClass = 0;
       // classNum is boxed as an int key, so this only finds labels that are ints equal to the loop
       // index. The result is 0 if no score exceeds double.MinValue.
-      for (int classNum = 1; classNum < _numClasses; classNum++) {
+      for (int classNum = 0; classNum < _numClasses; classNum++) {
         logProbSampleGivenClass = LogProbSampleGivenClass(dataSet, sampleNum, classNum);
         PriorCounts pc = _priorCounts[classNum];
         temp = pc.LogClassPrior + logProbSampleGivenClass;

@@ -308,9 +308,9 @@ namespace Classifier
         }
         /// <summary>
         /// Columns with no stored entry are scored as value 0, at the start of their block. Stored
-        /// entries at columns 0 and 3 mean columns 1 and 2 are scored at value 0. Columns after the
-        /// last stored entry are not scored. Entries must come in ascending, distinct column order
-        /// for the offsets to stay aligned.
+        /// entries at columns 0 and 3 mean columns 1 and 2, and the columns after 3, are scored at
+        /// value 0. Entries must come in ascending, distinct column order for the offsets to stay
+        /// aligned.
         /// </summary>
         public double LogProbSampleGivenClass(SparseDiscreteDataObject dataObject, int sampleNum, object classNum)
         {
@@ -331,6 +331,11 @@ namespace Classifier
                 ll += Math.Log(ProbDiscreteFeatureGivenClass(classNum, featureOffset + d.Val, d.Col));
                 featureOffset += dataObject.DiscreteFeatures[offsetIndx].TotalNumIndexes;
                 offsetIndx++;
+            }
+            for (; offsetIndx < dataObject.NumFeatures; offsetIndx++)
+            {
+                ll += Math.Log(ProbDiscreteFeatureGivenClass(classNum, featureOffset, offsetIndx));
+                featureOffset += dataObject.DiscreteFeatures[offsetIndx].TotalNumIndexes;
             }
             return (ll);
         }

@@ -75,14 +75,14 @@ namespace Classifier
         }
 
         /// <summary>
-        /// Variance is scaled by the dimension. Variance 2 in 3 dimensions gives v2 = 6, so a
-        /// squared distance of 12 gives l1 = -0.5/6*12 = -1.
+        /// Log density of x under N(mean, variance * I), whose determinant is variance to the power
+        /// of the dimension. Variance 2 and a squared distance of 12 give l1 = -0.5/2*12 = -3.
         /// </summary>
         public override double LogLikelihood(DoubleArray x, bool fIncludePi)
         {
             DoubleArray mdiff = x.Sub(mean);
-            double v2 = variance * this.numDimension;
-            double l1 = -.5 / v2 * mdiff.Dot(mdiff);
+            double v2 = System.Math.Pow(variance, this.numDimension);
+            double l1 = -.5 / variance * mdiff.Dot(mdiff);
             double l2;   // See Bishop, 2003, p. 80, eq 2.43
             // Without pi the 2π term is dropped. Scores then compare only against others computed
             // the same way in the same dimension.
@@ -151,9 +151,7 @@ namespace Classifier
                 {
                     DoubleArray dta;
                     dSet.GetDataSampleShallow(i, out dta, out cn);
-                    // == on object compares references. Only targets that are the same object as
-                    // classNum are counted.
-                    if (cn == classNum)
+                    if (cn.Equals(classNum))
                     {
                         numClassExamples++;
                         for (int j = 0; j < numDimension; j++)
@@ -171,7 +169,7 @@ namespace Classifier
                 {
                     IEnumerable<ArrayEntry<double>> dta;
                     dSet.GetDataSample(i, out dta, out cn);
-                    if (cn == classNum)
+                    if (cn.Equals(classNum))
                     {
                         numClassExamples++;
                         foreach (ArrayEntry<double> d in dta)
@@ -186,8 +184,10 @@ namespace Classifier
             {
                 throw (new Exception("The method or operation is not implemented."));
             }
-            newMean = newMean.Div(numClassExamples);
-            Debug.Assert(false);
+            mean = newMean.Div(numClassExamples);
+            // The mean squared deviation from the mean, per coordinate, floored as the other
+            // Gaussians floor theirs.
+            variance = System.Math.Max((s / numClassExamples - mean.Dot(mean)) / numDimension, minCovarianceValue);
         }
 
     }

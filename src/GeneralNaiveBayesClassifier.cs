@@ -36,10 +36,12 @@ namespace Classifier
             GeneralDataSet genDataSet = trainingSet as GeneralDataSet;
             GeneralDataObject genDataObj = genDataSet.DataObject as GeneralDataObject;
 
-            // Initialize already trains each sub-classifier on this data set, so the loop below
-            // trains them all a second time on the first call.
+            // Initialize trains each sub-classifier on this data set, so the first call ends there.
             if (_nbClassList.Count == 0)
+            {
                 Initialize(genDataSet);
+                return;
+            }
             // Sub-classifiers are matched to feature groups by position, so a change in the group
             // count would misalign them.
             if (genDataObj.DataObjectList.Count != _nbClassList.Count)
@@ -271,16 +273,15 @@ namespace Classifier
         }
 
         /// <summary>
-        /// Returns the class with the highest log prior plus log-likelihood. The loop starts at 1,
-        /// so class 0 is never scored and is returned only when no other class beats
-        /// double.MinValue.
+        /// Returns the class with the highest log prior plus log-likelihood; classes are the labels
+        /// 0 to NumClasses - 1.
         /// </summary>
         public int Eval(GeneralDataSet dataSet, int sampleNum)
         {
             int maxClassNum = 0;
             double logProbSampleGivenClass = 0.0;
             double maxVal = double.MinValue;
-            for (int classNum = 1; classNum < _numClasses; classNum++)
+            for (int classNum = 0; classNum < _numClasses; classNum++)
             {
                 logProbSampleGivenClass =
                     LogProbSampleGivenClass(dataSet, sampleNum, classNum);

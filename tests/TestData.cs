@@ -135,6 +135,113 @@ namespace Classifier.Tests
                 new SparseBinaryDataObject(SparseBools(), BinaryFeatures(N), perm) }, Targets());
         }
 
+        /// <summary>
+        /// Thirty points in the plane, sample i of class i % 3 (boxed ints 0, 1, 2), around the
+        /// centres (0, 0), (6, 0) and (0, 6).
+        /// </summary>
+        public static double[,] SeparablePoints(int numClasses = 3)
+        {
+            double[,] offsets = { { 0, 0 }, { 0.6, -0.2 }, { -0.4, 0.5 }, { 0.3, 0.4 }, { -0.5, -0.6 },
+                                  { 0.8, 0.1 }, { -0.2, -0.9 }, { 0.1, 0.7 }, { -0.7, 0.2 }, { 0.4, -0.4 } };
+            double[,] centres = { { 0, 0 }, { 6, 0 }, { 0, 6 } };
+            double[,] points = new double[10 * numClasses, 2];
+            for (int i = 0; i < points.GetLength(0); i++)
+                for (int j = 0; j < 2; j++)
+                    points[i, j] = centres[i % numClasses, j] + offsets[i / numClasses, j];
+            return points;
+        }
+
+        public static ObjArray ClassTargets(int numSamples, int numClasses = 3)
+        {
+            ObjArray targets = new ObjArray(numSamples);
+            for (int i = 0; i < numSamples; i++)
+                targets[i] = i % numClasses;
+            return targets;
+        }
+
+        public static DenseContinuousDataSet DenseContinuousSet(int numClasses = 3)
+        {
+            double[,] points = SeparablePoints(numClasses);
+            return new DenseContinuousDataSet(new DenseContinuousDataObject(Dense(points)), ClassTargets(points.GetLength(0), numClasses));
+        }
+
+        public static SparseContinuousDataSet SparseContinuousSet()
+        {
+            double[,] points = SeparablePoints();
+            SparseDoubleArray data = new SparseDoubleArray(points.GetLength(0), 2);
+            for (int i = 0; i < data.size0; i++)
+                for (int j = 0; j < 2; j++)
+                    data[i, j] = points[i, j];
+            return new SparseContinuousDataSet(data, ClassTargets(data.size0), ContinuousFeatures(2));
+        }
+
+        /// <summary>
+        /// Twenty samples of three features with three values, sample i of class i % 2: class 0
+        /// takes the values 0 and 1, class 1 the values 2 and 1.
+        /// </summary>
+        public static int[,] SeparableValues()
+        {
+            int[,] values = new int[20, 3];
+            for (int i = 0; i < 20; i++)
+                for (int f = 0; f < 3; f++)
+                    values[i, f] = (i / 2 + f) % 4 == 0 ? 1 : 2 * (i % 2);
+            return values;
+        }
+
+        public static DenseDiscreteDataSet DenseDiscreteSet()
+        {
+            int[,] values = SeparableValues();
+            IntArray data = new IntArray(values.GetLength(0), 3);
+            for (int i = 0; i < data.size0; i++)
+                for (int f = 0; f < 3; f++)
+                    data[i, f] = values[i, f];
+            return new DenseDiscreteDataSet(new DenseDiscreteDataObject(data, DiscreteFeatures(3, 3, 3)), ClassTargets(data.size0, 2));
+        }
+
+        public static SparseDiscreteDataSet SparseDiscreteSet()
+        {
+            int[,] values = SeparableValues();
+            SparseIntArray data = new SparseIntArray(values.GetLength(0), 3);
+            for (int i = 0; i < data.size0; i++)
+                for (int f = 0; f < 3; f++)
+                    data[i, f] = values[i, f];
+            return new SparseDiscreteDataSet(data, ClassTargets(data.size0, 2), DiscreteFeatures(3, 3, 3));
+        }
+
+        /// <summary>
+        /// The binary form of SeparableValues: value v of feature f sets column 3 * f + v.
+        /// </summary>
+        public static SparseBinaryDataSet SparseBinarySet()
+        {
+            int[,] values = SeparableValues();
+            SparseBoolArray data = new SparseBoolArray(values.GetLength(0), 9);
+            for (int i = 0; i < data.size0; i++)
+                for (int f = 0; f < 3; f++)
+                    data[i, 3 * f + values[i, f]] = true;
+            List<SparseBinaryFeature> features = Enumerable.Range(0, 3)
+                .Select(f => new SparseBinaryFeature("d" + f, 3 * f, 3, false, false, null, null)).ToList();
+            return new SparseBinaryDataSet(data, ClassTargets(data.size0, 2), features);
+        }
+
+        public static int ArgMax(DoubleArray row)
+        {
+            int arg = 0;
+            for (int j = 1; j < row.Length; j++)
+                if (row[j] > row[arg])
+                    arg = j;
+            return arg;
+        }
+
+        /// <summary>
+        /// Every row of the output gives the highest probability to the sample's own class (the
+        /// targets being 0 to n - 1, column j is class j).
+        /// </summary>
+        public static void AssertClassifies(ClassifierOutput output, DataSet set)
+        {
+            for (int i = 0; i < set.NumSamples; i++)
+                Assert.Equal(set.GetTarget(i), ArgMax(output.GetRow(i)));
+        }
+
         static int RowOf(IEnumerable sample)
         {
             switch (sample)

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Classifier;
+using ShoNS.Array;
+using Xunit;
+using static Classifier.Tests.TestData;
+
+namespace Classifier.Tests
+{
+    public class NaiveBayesTests
+    {
+        [Fact]
+        public void DiscreteNaiveBayesClassifiesDenseSparseAndBinarySets()
+        {
+            foreach (DataSet set in new DataSet[] { DenseDiscreteSet(), SparseDiscreteSet(), SparseBinarySet() })
+            {
+                DiscreteNaiveBayesClassifier classifier = new DiscreteNaiveBayesClassifier();
+                classifier.Train(set);
+                AssertClassifies(classifier.Evaluate(set.DataObject), set);
+                for (int i = 0; i < set.NumSamples; i++)
+                    Assert.Equal(set.GetTarget(i), classifier.EvaluateSample((dynamic)set, i));
+            }
+        }
+
+        [Fact]
+        public void SparseDiscreteSamplesScoreAsTheirDenseCopies()
+        {
+            DiscreteNaiveBayesClassifier dense = new DiscreteNaiveBayesClassifier();
+            DiscreteNaiveBayesClassifier sparse = new DiscreteNaiveBayesClassifier();
+            DataSet denseSet = DenseDiscreteSet();
+            DataSet sparseSet = SparseDiscreteSet();
+            dense.Train(denseSet);
+            sparse.Train(sparseSet);
+            ClassifierOutput denseOutput = dense.Evaluate(denseSet.DataObject);
+            ClassifierOutput sparseOutput = sparse.Evaluate(sparseSet.DataObject);
+            for (int i = 0; i < denseSet.NumSamples; i++)
+                for (int j = 0; j < 2; j++)
+                    Assert.Equal(denseOutput.GetRow(i)[j], sparseOutput.GetRow(i)[j], 1e-12);
+        }
+
+        [Fact]
+        public void ContinuousNaiveBayesClassifiesWithEveryCovarianceType()
+        {
+            foreach (GaussianType type in Enum.GetValues<GaussianType>())
+            {
+                DenseContinuousDataSet dense = DenseContinuousSet();
+                foreach (DataSet set in new DataSet[] { dense, SparseContinuousSet() })
+                {
+                    ContinuousNaiveBayesClassifier classifier = new ContinuousNaiveBayesClassifier();
+                    classifier.GmmGaussianType = type;
+                    classifier.Train(set);
+                    AssertClassifies(classifier.Evaluate(set.DataObject), set);
+                }
+
+                ContinuousNaiveBayesClassifier denseClassifier = new ContinuousNaiveBayesClassifier();
+                denseClassifier.GmmGaussianType = type;
+                denseClassifier.Train(dense);
+                DoubleArray probabilities = null;
+                denseClassifier.Eval(dense, ref probabilities);
+                for (int i = 0; i < dense.NumSamples; i++)
+                {
+                    Assert.Equal(dense.GetTarget(i), denseClassifier.EvalSample(dense, i));
+                    Assert.Equal(dense.GetTarget(i), ArgMax(probabilities.TransposeShallow().RowSlice(i, 1, i)));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A general set of a dense discrete group (the class, once in five the next class), a
+        /// sparse binary group (column = class) and a dense continuous group (SeparablePoints).
+        /// </summary>
+        static GeneralDataSet MixedSet()
+        {
+            double[,] points = SeparablePoints();
+            int n = points.GetLength(0);
+            IntArray perm = Perm(Enumerable.Range(0, n).ToArray());
+            IntArray discrete = new IntArray(n, 1);
+            SparseBoolArray binary = new SparseBoolArray(n, 3);
+            for (int i = 0; i < n; i++)
+            {
+                discrete[i, 0] = (i % 3 + (i % 5 == 0 ? 1 : 0)) % 3;
+                binary[i, i % 3] = true;
+            }
+            return new GeneralDataSet(new List<DataObject> {
+                new DenseDiscreteDataObject(discrete, DiscreteFeatures(3), perm),
+                new SparseBinaryDataObject(binary, BinaryFeatures(3), perm),
+                new DenseContinuousDataObject(Dense(points), ContinuousFeatures(2), perm) }, ClassTargets(n));
+        }
+
+        [Fact]
+        public void GeneralNaiveBayesClassifiesMixedGroupsAlsoWhenTrainedOnASplitPart()
+        {
+            GeneralDataSet set = MixedSet();
+            GeneralNaiveBayesClassifier classifier = new GeneralNaiveBayesClassifier();
+            classifier.Train(set);
+            AssertClassifies(classifier.Evaluate(set.DataObject), set);
+
+            DataSet training, test;
+            set.Split(0.8f, out training, out test);
+            GeneralNaiveBayesClassifier partClassifier = new GeneralNaiveBayesClassifier();
+            partClassifier.Train(training);
+            for (int i = 0; i < set.NumSamples; i++)
+            {
+                Assert.Equal(set.GetTarget(i), classifier.Eval(set, i));
+                Assert.Equal(set.GetTarget(i), partClassifier.Eval(set, i));
+            }
+        }
+
+        [Fact]
+        public void GeneralNaiveBayesTrainsEachGroupOnceOnItsFirstCall()
+        {
+            GeneralDataSet set = MixedSet();
+            GeneralNaiveBayesClassifier general = new GeneralNaiveBayesClassifier();
+            general.Train(set);
+            DiscreteNaiveBayesClassifier alone = new DiscreteNaiveBayesClassifier();
+            alone.Train(set.GetIndividualDataSet(0));
+
+            DiscreteNaiveBayesClassifier group = (DiscreteNaiveBayesClassifier)general.ClassList[0];
+            for (int label = 0; label < 3; label++)
+                for (int value = 0; value < 3; value++)
+                    Assert.Equal(alone.ProbDiscreteFeatureGivenClass(label, value, 0), group.ProbDiscreteFeatureGivenClass(label, value, 0));
+        }
+    }
+}
