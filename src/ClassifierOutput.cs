@@ -337,8 +337,8 @@ double fnRate = Net0Targ1 * 100.0 / (Net0Targ1 + Net1Targ1);
    /// Sorts samples by their column-1 posterior in ascending order and sweeps a threshold between
    /// neighbours. Class 0 (the first sorted name) goes into the "target" counters and
    /// complementCumTargetCountArray; class 1 goes into the "non-target" counters and
-   /// cumTargetCountArray. dataSet must be non-null, and its samples must line up with the stored
-   /// rows.
+   /// cumTargetCountArray. The targets come from dataSet, whose samples must line up with the
+   /// stored rows, or, when it is null, from targetArray, one per stored row.
    /// </summary>
    internal void RocCurveCore(DataSet dataSet, IArray<object> targetArray,
       out double falsePositiveEqualErrorRate, 
@@ -366,23 +366,24 @@ double fnRate = Net0Targ1 * 100.0 / (Net0Targ1 + Net1Targ1);
       logOddsList = new List<double>();
       logOddsTargetList = new List<object>();
       IntArray idx;
+      int numSamples = (dataSet != null) ? dataSet.NumSamples : _posteriorProbability.Count;
 
       if (_posteriorProbability[0].Length == 2) {
         // 2-class version
         DoubleArray x = new DoubleArray(_posteriorProbability.Count);
-        for (int i = 0; i < dataSet.NumSamples; ++i) {
+        for (int i = 0; i < numSamples; ++i) {
           x[i] = (_posteriorProbability[i][1]);              
         }
         // idx maps each sorted position back to its sample index.
         DoubleArray sortedPosterior = x.SortIndex(out idx);
 
-          IArray<object> sortedTargets = new ObjArray(dataSet.NumSamples);
-          for (int i = 0; i < dataSet.NumSamples; ++i) {
-            sortedTargets[i] = dataSet.GetTarget(idx[i]);
+          IArray<object> sortedTargets = new ObjArray(numSamples);
+          for (int i = 0; i < numSamples; ++i) {
+            sortedTargets[i] = (dataSet != null) ? dataSet.GetTarget(idx[i]) : targetArray[idx[i]];
           }
 
-        IntArray cumTargetCountArray = new IntArray(dataSet.NumSamples);
-        IntArray complementCumTargetCountArray = new IntArray(dataSet.NumSamples);   
+        IntArray cumTargetCountArray = new IntArray(numSamples);
+        IntArray complementCumTargetCountArray = new IntArray(numSamples);   
 
         int currentTargetCount = 0;
         int currentNonTargetCount = 0;
@@ -404,7 +405,7 @@ double fnRate = Net0Targ1 * 100.0 / (Net0Targ1 + Net1Targ1);
         cumTargetCountArray[0] = currentNonTargetCount;
 
         int count = 1;
-        for (int i = 1; i < dataSet.NumSamples; i++) {
+        for (int i = 1; i < numSamples; i++) {
             if (sortedTargets[i].Equals(_trueSortedTargetNames[0])) {
             ++currentTargetCount;
             ++totalTargetCount;
@@ -419,7 +420,7 @@ double fnRate = Net0Targ1 * 100.0 / (Net0Targ1 + Net1Targ1);
         }
 
         // Compute the error rate and its complement for each threshold
-        for (int i = 0; i < dataSet.NumSamples; ++i) {
+        for (int i = 0; i < numSamples; ++i) {
           // These count the samples above position i: curNonTargetCount is class 1 and
           // curTargetCount is class 0.
           int curNonTargetCount = totalNonTargetCount - cumTargetCountArray[i];
@@ -428,7 +429,7 @@ double fnRate = Net0Targ1 * 100.0 / (Net0Targ1 + Net1Targ1);
           // Only output different threshold values
           // if this is the last threshold value or
           // the threshold value is different than the next.
-          if (i ==  (dataSet.NumSamples - 1) || (sortedPosterior[i] != sortedPosterior[i+1])) {
+          if (i ==  (numSamples - 1) || (sortedPosterior[i] != sortedPosterior[i+1])) {
             double totalCount = (curNonTargetCount + cumTargetCountArray[i] + 1.0e-7);
             // fp is class 0 above the threshold over all class 0. fn is class 1 at or below it
             // over all class 1. precision is class 1 above over everything above, and recall is
@@ -442,7 +443,7 @@ double fnRate = Net0Targ1 * 100.0 / (Net0Targ1 + Net1Targ1);
             double threshold;
             // The threshold is the midpoint between this posterior and the next distinct one; the
             // last point uses its own posterior.
-            if (i < dataSet.NumSamples - 1) {
+            if (i < numSamples - 1) {
               threshold = 0.5*(sortedPosterior[i] + sortedPosterior[i+1]);
             }
             else {
@@ -451,7 +452,7 @@ double fnRate = Net0Targ1 * 100.0 / (Net0Targ1 + Net1Targ1);
             thresholdList.Add(threshold);
             // A posterior of exactly 0 or 1 gives infinite log odds.
             logOddsList.Add(Math.Log(sortedPosterior[i]/(1.0 - sortedPosterior[i])));
-            logOddsTargetList.Add(dataSet.GetTarget(i));
+            logOddsTargetList.Add(sortedTargets[i]);
             fpList.Add(fp);
             fnList.Add(fn);
             precisionList.Add(precision);

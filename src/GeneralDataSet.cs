@@ -79,47 +79,49 @@ namespace Classifier
         }
 
         /// <summary>
-        /// Builds a view over the same data objects and targets with a new row order; the data
-        /// objects themselves are shared, not copied.
+        /// Builds a view over the same data and targets with a new row order; the data is shared,
+        /// not copied.
         /// </summary>
         public GeneralDataSet(GeneralDataSet genDataSet, IntArray rowPermutation)
             : base(genDataSet._target, rowPermutation)
         {
-            // The individual data sets built below keep the permutation of their data objects, not
-            // rowPermutation, until the PermutationArray setter is used.
-            _dataObject = genDataSet.DataObject as GeneralDataObject;
+            // Each group becomes a view of the source's group under rowPermutation, so the source
+            // keeps its own order.
+            List<DataObject> dataObjectList = new List<DataObject>();
             _individualDataSetList = new List<DataSet>();
 
             DataSet dataSet;
-            foreach (DataObject dataObject in _dataObject.DataObjectList)
+            foreach (DataObject dataObject in (genDataSet.DataObject as GeneralDataObject).DataObjectList)
             {
 
                 if (dataObject is DenseContinuousDataObject)
                 {
-                    dataSet = new DenseContinuousDataSet(dataObject as DenseContinuousDataObject, genDataSet._target);
+                    dataSet = new DenseContinuousDataSet(new DenseContinuousDataObject(dataObject as DenseContinuousDataObject, rowPermutation), genDataSet._target);
                 }
                 else if (dataObject is SparseContinuousDataObject)
                 {
-                    dataSet = new SparseContinuousDataSet(dataObject as SparseContinuousDataObject, genDataSet._target);
+                    dataSet = new SparseContinuousDataSet(new SparseContinuousDataObject(dataObject as SparseContinuousDataObject, rowPermutation), genDataSet._target);
                 }
                 else if (dataObject is DenseDiscreteDataObject)
                 {
-                    dataSet = new DenseDiscreteDataSet(dataObject as DenseDiscreteDataObject, genDataSet._target);
+                    dataSet = new DenseDiscreteDataSet(new DenseDiscreteDataObject(dataObject as DenseDiscreteDataObject, rowPermutation), genDataSet._target);
                 }
                 else if (dataObject is SparseDiscreteDataObject)
                 {
-                    dataSet = new SparseDiscreteDataSet(dataObject as SparseDiscreteDataObject, genDataSet._target);
+                    dataSet = new SparseDiscreteDataSet(new SparseDiscreteDataObject(dataObject as SparseDiscreteDataObject, rowPermutation), genDataSet._target);
                 }
                 else if (dataObject is SparseBinaryDataObject)
                 {
-                    dataSet = new SparseBinaryDataSet(dataObject as SparseBinaryDataObject, genDataSet._target);
+                    dataSet = new SparseBinaryDataSet(new SparseBinaryDataObject(dataObject as SparseBinaryDataObject, rowPermutation), genDataSet._target);
                 }
                 else
                 {
                     throw new ArgumentException("Invalid DataObject");
                 }
+                dataObjectList.Add(dataSet.DataObject);
                 _individualDataSetList.Add(dataSet);
             }
+            _dataObject = new GeneralDataObject(dataObjectList);
         }
 
 

@@ -37,9 +37,8 @@ namespace Classifier
         /// <param name="rowPermutation">the row permutation of the data set/target</param>
         public SparseContinuousDataSet(SparseContinuousDataSet dataSet, IntArray rowPermutation) : base(dataSet._target, rowPermutation)
         {
-            // Shares the source's data object; the new row permutation is kept only in the base
-            // data set.
-            this._dataObject = dataSet.DataObject as SparseContinuousDataObject;
+            // A view of the source's data under the new row permutation; the source keeps its own.
+            this._dataObject = new SparseContinuousDataObject(dataSet.DataObject as SparseContinuousDataObject, rowPermutation);
         }
 
         public SparseContinuousDataSet(SparseContinuousDataObject dataObj, IArray<object> targets) : base(targets, dataObj.PermutationArray)
@@ -75,9 +74,6 @@ namespace Classifier
         {
             get
             {
-                // The data object and targets must report the same sample count; this is checked
-                // only in debug builds.
-                Debug.Assert(this._dataObject.NumSamples == this._target.Length);
                 return this._dataObject.NumSamples;
             }
         }

@@ -36,9 +36,9 @@ namespace Classifier
         /// <param name="rowPermutation">the row permutation of the data set/target</param>
         public SparseDiscreteDataSet(SparseDiscreteDataSet dataSet, IntArray rowPermutation) : base(dataSet._target, rowPermutation)
         {
-            // Shares the source's data object rather than copying it; the new row permutation is
-            // held only by this data set, not pushed into the shared data object.
-            this._dataObject = dataSet.DataObject as SparseDiscreteDataObject;
+            // A view of the source's data rather than a copy, under the new row permutation; the
+            // source keeps its own.
+            this._dataObject = new SparseDiscreteDataObject(dataSet.DataObject as SparseDiscreteDataObject, rowPermutation);
         }
 
         /// <summary>
@@ -76,9 +76,6 @@ namespace Classifier
         {
             get
             {
-                // The data object's sample count and the target length must agree; this is checked
-                // only in debug builds.
-                Debug.Assert(this._dataObject.NumSamples == this._target.Length);
                 return this._dataObject.NumSamples;
             }
         }
@@ -128,10 +125,6 @@ namespace Classifier
         /// </summary>
         public SparseBinaryDataSet ConvertToSparseBinaryDataSet()
         {
-            // The bool array has one column per dimension (NumDim), not one per feature, so each
-            // discrete value gets its own yes/no column.
-            var binaryDataArray = new SparseBoolArray(NumSamples, this.NumDim);
-
             var binaryFeatures = new List<SparseBinaryFeature>();
 
             int offset = 0;
@@ -167,12 +160,18 @@ namespace Classifier
                 binaryFeatures.Add(binaryFeature);
                 // The next feature starts where this feature's total index range ends, as given by
                 // TotalNumIndexes.
-                offset = discreteFeature.TotalNumIndexes;
+                offset += discreteFeature.TotalNumIndexes;
             }
 
-            // The bool array is created empty here and no values are copied into it before it is
-            // wrapped.
-            var dataObj = new SparseBinaryDataObject(binaryDataArray, binaryFeatures);
+            // One yes/no column per value of each feature, offset being their total: value v of
+            // feature f sets column DataOffset(f) + v. Rows are the data's rows, reached through a
+            // copy of this set's permutation, so the targets stay lined up.
+            var binaryDataArray = new SparseBoolArray(this._target.Length, offset);
+            for (int sampleNum = 0; sampleNum < this.NumSamples; sampleNum++)
+                for (int f = 0; f < this.NumFeatures; f++)
+                    binaryDataArray[this._permutationArray[sampleNum], binaryFeatures[f].DataOffset + this._dataObject.GetDataValue(sampleNum, f)] = true;
+
+            var dataObj = new SparseBinaryDataObject(binaryDataArray, binaryFeatures, this._permutationArray.CopyDeep());
             // The targets array is shared with the new data set, not copied.
             var binaryDataSet = new SparseBinaryDataSet(dataObj, this._target);      
             return binaryDataSet;

@@ -78,6 +78,49 @@ namespace Classifier.Tests
         }
 
         [Fact]
+        public void ViewsFollowTheirRowPermutationAndLeaveTheSourceAlone()
+        {
+            SparseContinuousDataSet sparseContinuous = new SparseContinuousDataSet(SparseDoubles(), Targets(), ContinuousFeatures(N));
+            SparseDiscreteDataSet sparseDiscrete = new SparseDiscreteDataSet(SparseInts(), Targets(), SparseDiscreteFeatures());
+            GeneralDataSet general = General(Perm());
+            DataSet[] views = {
+                new SparseContinuousDataSet(sparseContinuous, Perm(2, 0)),
+                new SparseDiscreteDataSet(sparseDiscrete, Perm(2, 0)),
+                new GeneralDataSet(general, Perm(2, 0)) };
+
+            foreach (DataSet view in views)
+                AssertRows(view, 2, 0);
+            foreach (DataSet source in new DataSet[] { sparseContinuous, sparseDiscrete, general })
+                AssertRows(source, 0, 1, 2, 3, 4, 5);
+        }
+
+        [Fact]
+        public void SparseDiscreteConvertsToOneBinaryColumnPerValue()
+        {
+            SparseDiscreteDataSet discrete = SparseDiscreteSet();
+            discrete.RandomizePermutationArray();
+            SparseBinaryDataSet binary = discrete.ConvertToSparseBinaryDataSet();
+
+            Assert.Equal(9, binary.NumDim);
+            SparseDiscreteDataObject values = (SparseDiscreteDataObject)discrete.DataObject;
+            for (int i = 0; i < discrete.NumSamples; i++)
+            {
+                IEnumerable<ArrayEntry<bool>> sample;
+                object target;
+                binary.GetDataSample(i, out sample, out target);
+                Assert.Equal(discrete.GetTarget(i), target);
+                Assert.Equal(Enumerable.Range(0, 3).Select(f => 3 * f + values.GetDataValue(i, f)), sample.Select(e => e.Col));
+            }
+
+            DiscreteNaiveBayesClassifier onDiscrete = new DiscreteNaiveBayesClassifier();
+            DiscreteNaiveBayesClassifier onBinary = new DiscreteNaiveBayesClassifier();
+            onDiscrete.Train(discrete);
+            onBinary.Train(binary);
+            for (int i = 0; i < discrete.NumSamples; i++)
+                Assert.Equal(onDiscrete.EvaluateSample(discrete, i), onBinary.EvaluateSample(binary, i));
+        }
+
+        [Fact]
         public void SubDataSetKeepsTheSamplesOfTheDesiredTargetsInOrder()
         {
             int[] expected = Shuffled.Where(r => Label(r) != "B").ToArray();

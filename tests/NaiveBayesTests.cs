@@ -108,6 +108,18 @@ namespace Classifier.Tests
         }
 
         [Fact]
+        public void GeneralNaiveBayesTrainsOnASplitPartWithASparseGroup()
+        {
+            GeneralDataSet set = new GeneralDataSet(new List<DataObject> { SparseContinuousSet().DataObject }, ClassTargets(30));
+            DataSet training, test;
+            set.Split(0.7f, out training, out test);
+            GeneralNaiveBayesClassifier classifier = new GeneralNaiveBayesClassifier();
+            classifier.Train(training);
+            for (int i = 0; i < test.NumSamples; i++)
+                Assert.Equal(test.GetTarget(i), classifier.Eval((GeneralDataSet)test, i));
+        }
+
+        [Fact]
         public void GeneralNaiveBayesTrainsEachGroupOnceOnItsFirstCall()
         {
             GeneralDataSet set = MixedSet();
