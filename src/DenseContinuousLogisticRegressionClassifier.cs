@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using ShoNS.Array;
 namespace Classifier
 {
@@ -37,8 +38,8 @@ namespace Classifier
                     {  // This is a hack to go from single logistic regression for 2 classes to 2 logistic regressions
                         DoubleArray wts;
                         double thresh;
-                        ((_logReg[0]) as DenseContinuousLogisticRegression).CopyDeepWeightsAndThresh(out wts, out thresh);
-                        (_logReg[1] as DenseContinuousLogisticRegression).SetWeightsAndThresh(wts, thresh);
+                        (_logReg[_logReg.Keys.ElementAt(0)] as DenseContinuousLogisticRegression).CopyDeepWeightsAndThresh(out wts, out thresh);
+                        (_logReg[_logReg.Keys.ElementAt(1)] as DenseContinuousLogisticRegression).SetWeightsAndThresh(wts, thresh);
                     }
                     DenseContinuousLogisticRegression lr = new DenseContinuousLogisticRegression(target, dts.DataObject.NumDim);
                     lr.StepSizeForClass = _stepSizeForClass;

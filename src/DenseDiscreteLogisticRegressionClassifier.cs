@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using ShoNS.Array;
 using L1LR;
 
@@ -33,8 +34,8 @@ namespace Classifier
                     // from the trained state.
                     if (_logReg.Count == 2 && _numLogReg == 1)
                     {
-                        _logReg[0].CopyDeepWeightsAndThresh(out w, out thresh);
-                        _logReg[1].SetWeightsAndThresh(w, thresh);
+                        _logReg[_logReg.Keys.ElementAt(0)].CopyDeepWeightsAndThresh(out w, out thresh);
+                        _logReg[_logReg.Keys.ElementAt(1)].SetWeightsAndThresh(w, thresh);
                     }
 
                     // instantate a new LogestReg

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using ShoNS.Array;
 
@@ -45,8 +46,8 @@ namespace Classifier
                     if (_logReg.Count == 2 && _numLogReg == 1)
                     {
                         // copy the single weight vector to the second class
-                        _logReg[0].CopyDeepWeightsAndThresh(out DoubleArray w, out double th);
-                        _logReg[1].SetWeightsAndThresh(w, th);
+                        _logReg[_logReg.Keys.ElementAt(0)].CopyDeepWeightsAndThresh(out DoubleArray w, out double th);
+                        _logReg[_logReg.Keys.ElementAt(1)].SetWeightsAndThresh(w, th);
                     }
 
                     GeneralLogisticRegression singleLogisticRegression = new GeneralLogisticRegression(target, dataOffsetArray, numDim);

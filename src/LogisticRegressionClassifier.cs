@@ -572,7 +572,7 @@ namespace Classifier {
                     }
 
                     // create new logreg class
-                    SparseBinaryLogisticRegression logReg = new SparseBinaryLogisticRegression(label);
+                    SparseBinaryLogisticRegression logReg = new SparseBinaryLogisticRegression(label, trainingSet.NumDim);
 
                     // New models take the classifier's current settings. The L2 constant is not
                     // copied here.

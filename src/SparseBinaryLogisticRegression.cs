@@ -5,7 +5,10 @@ using ShoNS.Array;
 namespace Classifier {
   [Serializable]
   class SparseBinaryLogisticRegression : LogisticRegression {
-    internal SparseBinaryLogisticRegression(object label) : base(label) { }
+    internal SparseBinaryLogisticRegression(object label, int numDim) : base(label) {
+      _weights = new DoubleArray(numDim);
+      _minWeights = new DoubleArray(numDim);
+    }
     protected SparseBinaryLogisticRegression(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
     #region ISerializable Members

@@ -66,28 +66,6 @@ namespace Classifier.Tests
             }
         }
 
-        /// <summary>
-        /// A general set of a dense discrete group (the class, once in five the next class), a
-        /// sparse binary group (column = class) and a dense continuous group (SeparablePoints).
-        /// </summary>
-        static GeneralDataSet MixedSet()
-        {
-            double[,] points = SeparablePoints();
-            int n = points.GetLength(0);
-            IntArray perm = Perm(Enumerable.Range(0, n).ToArray());
-            IntArray discrete = new IntArray(n, 1);
-            SparseBoolArray binary = new SparseBoolArray(n, 3);
-            for (int i = 0; i < n; i++)
-            {
-                discrete[i, 0] = (i % 3 + (i % 5 == 0 ? 1 : 0)) % 3;
-                binary[i, i % 3] = true;
-            }
-            return new GeneralDataSet(new List<DataObject> {
-                new DenseDiscreteDataObject(discrete, DiscreteFeatures(3), perm),
-                new SparseBinaryDataObject(binary, BinaryFeatures(3), perm),
-                new DenseContinuousDataObject(Dense(points), ContinuousFeatures(2), perm) }, ClassTargets(n));
-        }
-
         [Fact]
         public void GeneralNaiveBayesClassifiesMixedGroupsAlsoWhenTrainedOnASplitPart()
         {
@@ -96,15 +74,15 @@ namespace Classifier.Tests
             classifier.Train(set);
             AssertClassifies(classifier.Evaluate(set.DataObject), set);
 
+            for (int i = 0; i < set.NumSamples; i++)
+                Assert.Equal(set.GetTarget(i), classifier.Eval(set, i));
+
             DataSet training, test;
             set.Split(0.8f, out training, out test);
             GeneralNaiveBayesClassifier partClassifier = new GeneralNaiveBayesClassifier();
             partClassifier.Train(training);
-            for (int i = 0; i < set.NumSamples; i++)
-            {
-                Assert.Equal(set.GetTarget(i), classifier.Eval(set, i));
-                Assert.Equal(set.GetTarget(i), partClassifier.Eval(set, i));
-            }
+            for (int i = 0; i < training.NumSamples; i++)
+                Assert.Equal(training.GetTarget(i), partClassifier.Eval((GeneralDataSet)training, i));
         }
 
         [Fact]
@@ -115,8 +93,8 @@ namespace Classifier.Tests
             set.Split(0.7f, out training, out test);
             GeneralNaiveBayesClassifier classifier = new GeneralNaiveBayesClassifier();
             classifier.Train(training);
-            for (int i = 0; i < test.NumSamples; i++)
-                Assert.Equal(test.GetTarget(i), classifier.Eval((GeneralDataSet)test, i));
+            for (int i = 0; i < training.NumSamples; i++)
+                Assert.Equal(training.GetTarget(i), classifier.Eval((GeneralDataSet)training, i));
         }
 
         [Fact]

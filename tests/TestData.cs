@@ -223,6 +223,28 @@ namespace Classifier.Tests
             return new SparseBinaryDataSet(data, ClassTargets(data.size0, 2), features);
         }
 
+        /// <summary>
+        /// A general set of a dense discrete group (the class, once in five the next class), a
+        /// sparse binary group (column = class) and a dense continuous group (SeparablePoints).
+        /// </summary>
+        public static GeneralDataSet MixedSet()
+        {
+            double[,] points = SeparablePoints();
+            int n = points.GetLength(0);
+            IntArray perm = Perm(Enumerable.Range(0, n).ToArray());
+            IntArray discrete = new IntArray(n, 1);
+            SparseBoolArray binary = new SparseBoolArray(n, 3);
+            for (int i = 0; i < n; i++)
+            {
+                discrete[i, 0] = (i % 3 + (i % 5 == 0 ? 1 : 0)) % 3;
+                binary[i, i % 3] = true;
+            }
+            return new GeneralDataSet(new List<DataObject> {
+                new DenseDiscreteDataObject(discrete, DiscreteFeatures(3), perm),
+                new SparseBinaryDataObject(binary, BinaryFeatures(3), perm),
+                new DenseContinuousDataObject(Dense(points), ContinuousFeatures(2), perm) }, ClassTargets(n));
+        }
+
         public static int ArgMax(DoubleArray row)
         {
             int arg = 0;
@@ -233,13 +255,12 @@ namespace Classifier.Tests
         }
 
         /// <summary>
-        /// Every row of the output gives the highest probability to the sample's own class (the
-        /// targets being 0 to n - 1, column j is class j).
+        /// Every row of the output gives the highest probability to the sample's own class.
         /// </summary>
         public static void AssertClassifies(ClassifierOutput output, DataSet set)
         {
             for (int i = 0; i < set.NumSamples; i++)
-                Assert.Equal(set.GetTarget(i), ArgMax(output.GetRow(i)));
+                Assert.Equal(set.GetTarget(i), output.GetSortedTargets()[ArgMax(output.GetRow(i))]);
         }
 
         static int RowOf(IEnumerable sample)
