@@ -20,7 +20,7 @@ namespace Classifier
 
         /// <summary>
         /// Creates one regression per newly seen target and copies the classifier's step sizes,
-        /// threshold and epoch limit into it.
+        /// threshold, epoch limit and L2 constant into it.
         /// </summary>
         protected override void Initialize(DataSet trainingSet)
         {
@@ -46,6 +46,7 @@ namespace Classifier
                     lr.StepSizeForRest = _stepSizeForRest;
                     lr.ProbabilityThreshold = _probabilityThresholdForTest;
                     lr.MaximumNumberTrainingEpochs = _maximumNumberTrainingEpochs;
+                    lr.L2RegularizationThreshold = _l2RegularizationConstant;
                     _logReg[target] = lr as LogisticRegression;
                 }
             }

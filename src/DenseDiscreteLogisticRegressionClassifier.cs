@@ -44,6 +44,7 @@ namespace Classifier
                     thisLR.StepSizeForRest = _stepSizeForRest;
                     thisLR.ProbabilityThreshold = _probabilityThresholdForTest;
                     thisLR.MaximumNumberTrainingEpochs = _maximumNumberTrainingEpochs;
+                    thisLR.L2RegularizationThreshold = _l2RegularizationConstant;
                     _logReg[target] = thisLR;
                 }
             }

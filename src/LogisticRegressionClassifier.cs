@@ -574,12 +574,12 @@ namespace Classifier {
                     // create new logreg class
                     SparseBinaryLogisticRegression logReg = new SparseBinaryLogisticRegression(label, trainingSet.NumDim);
 
-                    // New models take the classifier's current settings. The L2 constant is not
-                    // copied here.
+                    // New models take the classifier's current settings.
                     logReg.StepSizeForClass = _stepSizeForClass;
                     logReg.StepSizeForRest = _stepSizeForRest;
                     logReg.ProbabilityThreshold = _probabilityThresholdForTest;
                     logReg.MaximumNumberTrainingEpochs = _maximumNumberTrainingEpochs;
+                    logReg.L2RegularizationThreshold = _l2RegularizationConstant;
 
                     _logReg[label] = logReg;
                 }

@@ -79,6 +79,24 @@ namespace Classifier.Tests
         }
 
         [Fact]
+        public void AnL2ConstantSetBeforeTrainingDecaysTheNewModels()
+        {
+            // with the constant 1 every step starts from zero weights, so no weight exceeds the
+            // step size times the largest feature value
+            var cases = new (LogisticRegressionClassifier, DataSet, double)[] {
+                (new DenseContinuousLogisticRegressionClassifier(), DenseContinuousSet(2), 6.8),
+                (new DenseDiscreteLogisticRegressionClassifier(), DenseDiscreteSet(), 2.0),
+                (new SparseBinaryLogisticRegressionClassifier(), SparseBinarySet(), 1.0) };
+            foreach ((LogisticRegressionClassifier classifier, DataSet set, double largestValue) in cases)
+            {
+                Fast(classifier).L2RegularizationThreshold = 1.0;
+                classifier.Train(set);
+                for (int f = 0; f < set.NumFeatures; f++)
+                    Assert.All(classifier.GetFeatureWeights(0, f), w => Assert.InRange(Math.Abs(w), 0.0, 0.1 * largestValue));
+            }
+        }
+
+        [Fact]
         public void EvaluateRefusesADataObjectWithOtherFeatures()
         {
             DenseContinuousLogisticRegressionClassifier classifier = Fast(new DenseContinuousLogisticRegressionClassifier());
