@@ -20,12 +20,7 @@ namespace Classifier.Tests
             ClassifierOutput output = new ClassifierOutput();
             output.SetInputTargets(inputTargets.ToList());
             foreach (double[] values in rows)
-            {
-                DoubleArray row = new DoubleArray(values.Length);
-                for (int j = 0; j < values.Length; j++)
-                    row[j] = values[j];
-                output.AddRow(row);
-            }
+                output.AddRow(Row(values));
             return output;
         }
 

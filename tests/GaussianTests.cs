@@ -9,14 +9,6 @@ namespace Classifier.Tests
 {
     public class GaussianTests
     {
-        static DoubleArray Row(params double[] values)
-        {
-            DoubleArray row = new DoubleArray(values.Length);
-            for (int i = 0; i < values.Length; i++)
-                row[i] = values[i];
-            return row;
-        }
-
         /// <summary>
         /// The log density of the 2-D normal N(mean, cov) at x, worked out by hand.
         /// </summary>

@@ -25,10 +25,7 @@ namespace Classifier.Tests
         /// </summary>
         static ObjArray Letters()
         {
-            ObjArray targets = new ObjArray(30);
-            for (int i = 0; i < 30; i++)
-                targets[i] = Label(i);
-            return targets;
+            return Targets(Enumerable.Range(0, 30).Select(i => (object)Label(i)).ToArray());
         }
 
         /// <summary>

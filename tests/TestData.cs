@@ -47,6 +47,14 @@ namespace Classifier.Tests
             return perm;
         }
 
+        public static DoubleArray Row(params double[] values)
+        {
+            DoubleArray row = new DoubleArray(values.Length);
+            for (int i = 0; i < values.Length; i++)
+                row[i] = values[i];
+            return row;
+        }
+
         public static DoubleArray Dense(double[,] values)
         {
             DoubleArray data = new DoubleArray(values.GetLength(0), values.GetLength(1));
