@@ -196,23 +196,19 @@ namespace Classifier {
     }
 
     public void Reset() {
-      // Zeroing numDimension makes the next training take the dimension from the data again. Prior
-      // entries keep their keys; only their values go to 0.
+      // Zeroing numDimension makes the next training take the dimension from the data again. The
+      // Gmms and the prior entries go together, so the next Train creates both afresh.
       _numClasses = 0;
       numDimension = 0;
       type = GaussianType.DiagonalCovariance;
 
-      foreach (object label in _priorCounts.Keys) {
-        PriorCounts pc = _priorCounts[label];
-        pc.ClassPrior = 0;
-        pc.LogClassPrior = 0;
-      }
+      _priorCounts.Clear();
 
-      probClassGivenSample.FillVal(0);
-      sampleLogLikelihood.FillVal(0);
-      probFeatureGivenClass.FillVal(0);
+      probClassGivenSample?.FillVal(0);
+      sampleLogLikelihood?.FillVal(0);
+      probFeatureGivenClass?.FillVal(0);
 
-      _Gmm = null;
+      _Gmm.Clear();
     }
   }
 

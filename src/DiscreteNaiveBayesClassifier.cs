@@ -455,6 +455,7 @@ namespace Classifier
                 PriorCounts pc = this._priorCounts[c];
                 pc.ClassPrior = 0;
                 pc.LogClassPrior = 0;
+                pc.PrevClassPriorCount = 0;
             }
             foreach (object c in this._counts.Keys)
             {

@@ -67,6 +67,33 @@ namespace Classifier.Tests
         }
 
         [Fact]
+        public void ResetClassifiersScoreAsNewOnesTrainedOnTheNextSet()
+        {
+            // The first set is labelled unevenly, the next one with the classes swapped.
+            ObjArray uneven = Targets(Enumerable.Range(0, 20).Select(i => (object)(i < 15 ? 0 : 1)).ToArray());
+            ObjArray swapped = Targets(Enumerable.Range(0, 20).Select(i => (object)((i + 1) % 2)).ToArray());
+            DenseDiscreteDataObject discrete = (DenseDiscreteDataObject)DenseDiscreteSet().DataObject;
+            DenseContinuousDataObject continuous = (DenseContinuousDataObject)DenseContinuousSet(2).DataObject;
+            TrainResetAndTrainAgain(new DiscreteNaiveBayesClassifier(), new DiscreteNaiveBayesClassifier(),
+                new DenseDiscreteDataSet(discrete, uneven), new DenseDiscreteDataSet(discrete, swapped));
+            TrainResetAndTrainAgain(new ContinuousNaiveBayesClassifier(), new ContinuousNaiveBayesClassifier(),
+                new DenseContinuousDataSet(continuous, uneven), new DenseContinuousDataSet(continuous, swapped));
+        }
+
+        static void TrainResetAndTrainAgain(dynamic classifier, NaiveBayesClassifier fresh, DataSet first, DataSet next)
+        {
+            classifier.Train(first);
+            classifier.Reset();
+            classifier.Train(next);
+            fresh.Train(next);
+            ClassifierOutput output = classifier.Evaluate(next.DataObject);
+            ClassifierOutput freshOutput = fresh.Evaluate(next.DataObject);
+            AssertClassifies(output, next);
+            for (int i = 0; i < next.NumSamples; i++)
+                Assert.Equal(freshOutput.GetRow(i)[0], output.GetRow(i)[0], 1e-12);
+        }
+
+        [Fact]
         public void GeneralNaiveBayesClassifiesMixedGroupsAlsoWhenTrainedOnASplitPart()
         {
             GeneralDataSet set = MixedSet();
