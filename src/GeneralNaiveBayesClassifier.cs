@@ -153,6 +153,9 @@ namespace Classifier
                     DenseContinuousDataSet denseDataSet = trainingSet.GetIndividualDataSet(count)
                         as DenseContinuousDataSet;
                     ContinuousNaiveBayesClassifier nbClass = new ContinuousNaiveBayesClassifier();
+                    nbClass.GmmGaussianType = type;
+                    nbClass.NumMixtures = _numMixtures;
+                    nbClass.NumDimension = numDimension;
                     nbClass.Train(denseDataSet);
                     _nbClassList.Add(nbClass);
                 } 
@@ -161,6 +164,9 @@ namespace Classifier
                     SparseContinuousDataSet sparseDataSet = trainingSet.GetIndividualDataSet(count)
                         as SparseContinuousDataSet;
                     ContinuousNaiveBayesClassifier nbClass = new ContinuousNaiveBayesClassifier();
+                    nbClass.GmmGaussianType = type;
+                    nbClass.NumMixtures = _numMixtures;
+                    nbClass.NumDimension = numDimension;
                     nbClass.Train(sparseDataSet);
                     _nbClassList.Add(nbClass);
                 }

@@ -113,6 +113,31 @@ namespace Classifier.Tests
         }
 
         [Fact]
+        public void GeneralNaiveBayesHandsItsGaussianSettingsToItsContinuousGroups()
+        {
+            // Class 0 lies along y = x, class 1 along y = -x: only a full covariance tells them apart.
+            double[,] points = new double[20, 2];
+            for (int i = 0; i < 20; i++)
+            {
+                points[i, 0] = i / 2 - 4.5;
+                points[i, 1] = (i % 2 == 0 ? 1 : -1) * points[i, 0] + 0.3 * (i / 2 % 3 - 1);
+            }
+            DenseContinuousDataObject group = new DenseContinuousDataObject(Dense(points), ContinuousFeatures(2), Perm(Enumerable.Range(0, 20).ToArray()));
+            GeneralDataSet set = new GeneralDataSet(new List<DataObject> { group }, ClassTargets(20, 2));
+            GeneralNaiveBayesClassifier general = new GeneralNaiveBayesClassifier();
+            general.GmmGaussianType = GaussianType.FullCovariance;
+            general.Train(set);
+            ContinuousNaiveBayesClassifier alone = new ContinuousNaiveBayesClassifier();
+            alone.GmmGaussianType = GaussianType.FullCovariance;
+            alone.Train(new DenseContinuousDataSet(group, ClassTargets(20, 2)));
+
+            ClassifierOutput generalOutput = general.Evaluate(set.DataObject);
+            ClassifierOutput aloneOutput = alone.Evaluate(group);
+            for (int i = 0; i < 20; i++)
+                Assert.Equal(aloneOutput.GetRow(i)[0], generalOutput.GetRow(i)[0], 1e-9);
+        }
+
+        [Fact]
         public void GeneralNaiveBayesTrainsOnASplitPartWithASparseGroup()
         {
             GeneralDataSet set = new GeneralDataSet(new List<DataObject> { SparseContinuousSet().DataObject }, ClassTargets(30));
