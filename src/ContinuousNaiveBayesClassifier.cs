@@ -203,6 +203,7 @@ namespace Classifier {
       type = GaussianType.DiagonalCovariance;
 
       _priorCounts.Clear();
+      numPrevTrainingSamples = 0;
 
       probClassGivenSample?.FillVal(0);
       sampleLogLikelihood?.FillVal(0);

@@ -450,6 +450,7 @@ namespace Classifier
         public void Reset()
         {
             _numClasses = 0;
+            numPrevTrainingSamples = 0;
             foreach (object c in this._priorCounts.Keys)
             {
                 PriorCounts pc = this._priorCounts[c];

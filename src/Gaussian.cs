@@ -184,10 +184,19 @@ namespace Classifier
             {
                 throw (new Exception("The method or operation is not implemented."));
             }
-            mean = newMean.Div(numClassExamples);
-            // The mean squared deviation from the mean, per coordinate, floored as the other
-            // Gaussians floor theirs.
-            variance = System.Math.Max((s / numClassExamples - mean.Dot(mean)) / numDimension, minCovarianceValue);
+            // Merged with earlier batches as DiagonalCovarianceGaussian does; prevCorrelation is the
+            // running mean of the squared norm. A batch with no sample and no earlier training
+            // leaves the model as it is.
+            int total = numTrainingExamples + numClassExamples;
+            if (total > 0)
+            {
+                mean = mean.Mult((double)numTrainingExamples / total).Add(newMean.Div(total));
+                prevCorrelation = (prevCorrelation * numTrainingExamples + s) / total;
+                // The mean squared deviation from the mean, per coordinate, floored as the other
+                // Gaussians floor theirs.
+                variance = System.Math.Max((prevCorrelation - mean.Dot(mean)) / numDimension, minCovarianceValue);
+                numTrainingExamples = total;
+            }
         }
 
     }

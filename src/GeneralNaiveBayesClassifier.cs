@@ -102,6 +102,7 @@ namespace Classifier
                             "GenNbClass - Invalid NbClass type");
                 count++;
             }
+            _numClasses = _nbClassList[0].NumClasses;
         }
 
         public override void Train(DataSet trainingSet, DataSet validationSet)

@@ -11,7 +11,7 @@ namespace Classifier
     {
         internal Dictionary<object, PriorCounts> _priorCounts;
         internal int _numClasses;
-        private double numPrevTrainingSamples;
+        internal double numPrevTrainingSamples;
         internal double _probabilityThreshold;
 
         public NaiveBayesClassifier()
@@ -113,7 +113,7 @@ namespace Classifier
         }
 
         /// <summary>
-        /// Recomputes class priors from the previous batch's counts plus this batch. Every target
+        /// Recomputes class priors from the counts of all earlier batches plus this batch. Every target
         /// in dataSet must already be a key in _priorCounts, or the lookup throws
         /// KeyNotFoundException.
         /// </summary>
@@ -121,11 +121,11 @@ namespace Classifier
         {
             int numSamples = dataSet.NumSamples;
             // ClassPriorCount = previous counts + current counts
-            // Reset class priors
+            // Start from the earlier batches' counts
             foreach (Object classNum in _priorCounts.Keys)
             {
                 PriorCounts priorCounts = _priorCounts[classNum];
-                priorCounts.ClassPriorCount = 0.0;
+                priorCounts.ClassPriorCount = priorCounts.PrevClassPriorCount;
             }
             // Initialize class count with new data
             for (int sampleIndex = 0; sampleIndex < dataSet.NumSamples; sampleIndex++)
@@ -141,12 +141,9 @@ namespace Classifier
             foreach (Object classNum in _priorCounts.Keys)
             {
                 PriorCounts priorCounts = _priorCounts[classNum];
-                priorCounts.ClassPrior = priorCounts.PrevClassPriorCount;
-                priorCounts.ClassPrior += priorCounts.ClassPriorCount;
+                priorCounts.ClassPrior = priorCounts.ClassPriorCount;
                 priorCounts.ClassPrior /= (numPrevTrainingSamples + (double)numSamples);
                 priorCounts.LogClassPrior = Math.Log(priorCounts.ClassPrior);
-                // Only the current batch's count is stored as previous, while
-                // numPrevTrainingSamples accumulates every batch.
                 priorCounts.PrevClassPriorCount = priorCounts.ClassPriorCount;
             }
 

@@ -76,8 +76,15 @@ namespace Classifier.Tests
             DenseContinuousDataObject continuous = (DenseContinuousDataObject)DenseContinuousSet(2).DataObject;
             TrainResetAndTrainAgain(new DiscreteNaiveBayesClassifier(), new DiscreteNaiveBayesClassifier(),
                 new DenseDiscreteDataSet(discrete, uneven), new DenseDiscreteDataSet(discrete, swapped));
-            TrainResetAndTrainAgain(new ContinuousNaiveBayesClassifier(), new ContinuousNaiveBayesClassifier(),
-                new DenseContinuousDataSet(continuous, uneven), new DenseContinuousDataSet(continuous, swapped));
+            ContinuousNaiveBayesClassifier reset = new ContinuousNaiveBayesClassifier(), fresh = new ContinuousNaiveBayesClassifier();
+            DenseContinuousDataSet next = new DenseContinuousDataSet(continuous, swapped);
+            TrainResetAndTrainAgain(reset, fresh, new DenseContinuousDataSet(continuous, uneven), next);
+            // Eval is not normalised, so priors still divided by the samples before Reset show here.
+            DoubleArray values = null, freshValues = null;
+            reset.Eval(next, ref values);
+            fresh.Eval(next, ref freshValues);
+            for (int i = 0; i < next.NumSamples; i++)
+                Assert.Equal(freshValues[1, i], values[1, i], 1e-12);
         }
 
         static void TrainResetAndTrainAgain(dynamic classifier, NaiveBayesClassifier fresh, DataSet first, DataSet next)
@@ -91,6 +98,41 @@ namespace Classifier.Tests
             AssertClassifies(output, next);
             for (int i = 0; i < next.NumSamples; i++)
                 Assert.Equal(freshOutput.GetRow(i)[0], output.GetRow(i)[0], 1e-12);
+        }
+
+        [Fact]
+        public void GeneralNaiveBayesTrainedInBatchesScoresAsOneTrainedOnAllOfThem()
+        {
+            // Labels 0 and 1 unevenly, then label 1 alone, then label 2, not seen before.
+            int[][] batches = {
+                Enumerable.Range(0, 30).Where(i => i % 3 == 0 || i < 10 && i % 3 == 1).ToArray(),
+                Enumerable.Range(10, 20).Where(i => i % 3 == 1).ToArray(),
+                Enumerable.Range(0, 30).Where(i => i % 3 == 2).ToArray() };
+            double[,] points = SeparablePoints();
+            int[] values = Enumerable.Range(0, 30).Select(i => (i % 3 + (i % 5 == 0 ? 1 : 0)) % 3).ToArray();
+            GeneralNaiveBayesClassifier batched = new GeneralNaiveBayesClassifier(), once = new GeneralNaiveBayesClassifier();
+            batched.GmmGaussianType = once.GmmGaussianType = GaussianType.SphericalCovariance;
+            foreach (int[] rows in batches)
+                batched.Train(DiscreteAndContinuous(points, values, rows));
+            once.Train(DiscreteAndContinuous(points, values, batches.SelectMany(rows => rows).ToArray()));
+
+            // Points between the class centres, where the posteriors are neither 0 nor 1.
+            DataObject between = DiscreteAndContinuous(new double[,] { { 3, 0 }, { 0, 3 }, { 3, 3 } }, new[] { 0, 1, 2 }, 0, 1, 2).DataObject;
+            ClassifierOutput batchedOutput = batched.Evaluate(between), onceOutput = once.Evaluate(between);
+            for (int i = 0; i < 3; i++)
+                for (int c = 0; c < 3; c++)
+                    Assert.Equal(onceOutput.GetRow(i)[c], batchedOutput.GetRow(i)[c], 1e-9);
+        }
+
+        static GeneralDataSet DiscreteAndContinuous(double[,] points, int[] values, params int[] rows)
+        {
+            IntArray discrete = new IntArray(values.Length, 1);
+            for (int i = 0; i < values.Length; i++)
+                discrete[i, 0] = values[i];
+            IntArray perm = Perm(rows);
+            return new GeneralDataSet(new List<DataObject> {
+                new DenseDiscreteDataObject(discrete, DiscreteFeatures(3), perm),
+                new DenseContinuousDataObject(Dense(points), ContinuousFeatures(2), perm) }, ClassTargets(values.Length));
         }
 
         [Fact]
