@@ -55,7 +55,8 @@ namespace Classifier
             // regression each.
             _numLogReg = (numLogReg > 2) ? numLogReg : 1;
             DenseContinuousDataObject dObj = (DenseContinuousDataObject)trainingSet.DataObject;
-            // Feature copies are appended to _featureList on every call.
+            // _featureList is rebuilt from this set's feature copies on every call.
+            _featureList.Clear();
             for (int f = 0; f < trainingSet.NumFeatures; f++)
             {
                 ContinuousFeature cf = dObj.GetFeature(f) as ContinuousFeature;

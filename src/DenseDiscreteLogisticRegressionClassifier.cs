@@ -53,6 +53,7 @@ namespace Classifier
             // complement probability; with three or more, each class gets its own.
             _numLogReg = numLogReg > 2 ? numLogReg : 1;
             DenseDiscreteDataObject dataObject = (DenseDiscreteDataObject)dsTrainingSet.DataObject;
+            _featureList.Clear();
             for (int j = 0; j < trainingSet.NumFeatures; j++)
             {
                 DiscreteFeature feature = dataObject.GetFeature(j) as DiscreteFeature;

@@ -209,15 +209,19 @@ namespace Classifier
 
         internal double SampleLogLikelihood(DenseDiscreteDataSet dataSet, int sampleNum)
         {
-            double ll = 0;
+            double ll = double.NegativeInfinity;
             // The class loop passes the int c as the dictionary key. It therefore finds entries
             // only when the targets are the boxed ints 0 to _numClasses-1.
             for (int c = 0; c < _numClasses; c++)
             {
                 double logProb = LogProbSampleGivenClass(dataSet, sampleNum, c);
                 PriorCounts priorCount = _priorCounts[c];
-                // Adds the log prior plus the class-conditional log probability for every class.
-                ll += priorCount.LogClassPrior + logProb; // p(xn|Ck) * p(Ck)
+                // ll is the log of the sum over classes of p(xn|Ck) * p(Ck), summed relative to the
+                // larger term so that Exp does not underflow.
+                double logJoint = priorCount.LogClassPrior + logProb; // p(xn|Ck) * p(Ck)
+                double max = Math.Max(ll, logJoint);
+                if (max > double.NegativeInfinity)
+                    ll = max + Math.Log(Math.Exp(ll - max) + Math.Exp(logJoint - max));
             }
             return (ll);
         }
@@ -234,12 +238,15 @@ namespace Classifier
 
         internal double SampleLogLikelihood(SparseDiscreteDataSet dataSet, int sampleNum)
         {
-            double ll = 0;
+            double ll = double.NegativeInfinity;
             for (int c = 0; c < _numClasses; c++)
             {
                 double logProb = LogProbSampleGivenClass(dataSet, sampleNum, c);
                 PriorCounts priorCount = _priorCounts[c];
-                ll += priorCount.LogClassPrior + logProb; // p(xn|Ck) * p(Ck)
+                double logJoint = priorCount.LogClassPrior + logProb; // p(xn|Ck) * p(Ck)
+                double max = Math.Max(ll, logJoint);
+                if (max > double.NegativeInfinity)
+                    ll = max + Math.Log(Math.Exp(ll - max) + Math.Exp(logJoint - max));
             }
             return (ll);
         }
@@ -256,24 +263,28 @@ namespace Classifier
 
         internal double SampleLogLikelihood(SparseBinaryDataSet dataSet, int sampleNum)
         {
-            double ll = 0;
+            double ll = double.NegativeInfinity;
             for (int c = 0; c < _numClasses; c++)
             {
                 double logProb = LogProbSampleGivenClass(dataSet, sampleNum, c);
                 PriorCounts priorCount = _priorCounts[c];
-                ll += priorCount.LogClassPrior + logProb; // p(xn|Ck) * p(Ck)
+                double logJoint = priorCount.LogClassPrior + logProb; // p(xn|Ck) * p(Ck)
+                double max = Math.Max(ll, logJoint);
+                if (max > double.NegativeInfinity)
+                    ll = max + Math.Log(Math.Exp(ll - max) + Math.Exp(logJoint - max));
             }
             return (ll);
         }
 
         /// <summary>
-        /// Add-one smoothing over a class count plus 2. A value seen 3 times in 10 class samples
-        /// gives (3+1)/(10+2) = 0.333. The result is never zero, so its log stays finite.
+        /// Add-one smoothing over a class count plus the feature's number of values. A value seen 3
+        /// times in 10 class samples of a feature with 2 values gives (3+1)/(10+2) = 0.333. The
+        /// result is never zero, so its log stays finite.
         /// </summary>
         public double ProbDiscreteFeatureGivenClass(object label, int featureValIndx, int featureIndx)
         {
             double num = _counts[label].FeatureValueCountGivenClass[featureValIndx] + 1;
-            double denom = _priorCounts[label].ClassPriorCount + 2;
+            double denom = _priorCounts[label].ClassPriorCount + _discreteFeatureList[featureIndx].TotalNumIndexes;
             return (num / denom);
         }
         public double ProbSparseBinaryFeatureGivenClass(object classNum, int featureValIndx)

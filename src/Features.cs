@@ -592,7 +592,7 @@ namespace Classifier
     // this is a shallow copy
     public ShoNS.Array.IntArray GetDataSampleShallow(int sampleNum)
     {
-      if(sampleNum > _permutationArray.Length)
+      if(sampleNum >= _permutationArray.Length)
       {
         Console.WriteLine("sampleNum = {0}, permutationArray length = {1}", sampleNum, _permutationArray.Length);
         throw new ArgumentException("sampleNum too large");
@@ -704,7 +704,7 @@ namespace Classifier
     
     public IEnumerable<ShoNS.Array.ArrayEntry<int> > GetDataSampleShallow(int sampleNum)
     {
-        if(sampleNum > _permutationArray.Length)
+        if(sampleNum >= _permutationArray.Length)
         {
           Console.WriteLine("sampleNum = {0}, permutationArray length = {1}", sampleNum, _permutationArray.Length);
           throw new ArgumentException("sampleNum too large");
@@ -861,7 +861,7 @@ namespace Classifier
     // this is a shallow copy
     public ShoNS.Array.DoubleArray GetDataSampleShallow(int sampleNum)
     {
-      if(sampleNum > _permutationArray.Length)
+      if(sampleNum >= _permutationArray.Length)
       {
         Console.WriteLine("sampleNum = {0}, permutationArray length = {1}", sampleNum, _permutationArray.Length);
         throw new ArgumentException("sampleNum too large");
@@ -965,7 +965,7 @@ namespace Classifier
     
     public IEnumerable<ShoNS.Array.ArrayEntry<double> > GetDataSampleShallow(int sampleNum)
     {
-        if(sampleNum > _permutationArray.Length)
+        if(sampleNum >= _permutationArray.Length)
         {
           Console.WriteLine("sampleNum = {0}, permutationArray length = {1}", sampleNum, _permutationArray.Length);
           throw new ArgumentException("sampleNum too large");
@@ -1089,7 +1089,7 @@ namespace Classifier
     
     public IEnumerable<ShoNS.Array.ArrayEntry<bool> > GetDataSampleShallow(int sampleNum)
     {
-        if(sampleNum > _permutationArray.Length)
+        if(sampleNum >= _permutationArray.Length)
         {
           Console.WriteLine("sampleNum = {0}, permutationArray length = {1}", sampleNum, _permutationArray.Length);
           throw new ArgumentException("sampleNum too large");

@@ -86,7 +86,8 @@ namespace Classifier
         /// <summary>
         /// Picks a component by walking the cumulative coefficients, which should sum to 1.
         /// Example: with [0.2, 0.5, 0.3] and a draw of 0.6, the running sums are 0.2 and then 0.7,
-        /// so component 1 is chosen.
+        /// so component 1 is chosen. A draw past the last running sum, when rounding leaves it below
+        /// 1, takes the last component.
         /// </summary>
         public DoubleArray GetSample()
         {
@@ -94,7 +95,7 @@ namespace Classifier
             double value = rand.NextDouble();
             double pCoeff = 0;
 
-            for (; mixNum < numMixtures; ++mixNum) {
+            for (; mixNum < numMixtures - 1; ++mixNum) {
                 pCoeff += mixCoeffs[mixNum];
                 if (value < pCoeff)
                     break;

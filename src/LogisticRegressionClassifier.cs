@@ -594,6 +594,7 @@ namespace Classifier {
             // if the user has created a subset, the full data feature list is not needed,
             // only the subset's features that pertain to those samples.
             SparseBinaryDataObject dataObject = (SparseBinaryDataObject)trainingSet.DataObject;
+            _featureList.Clear();
             for(int i = 0; i < trainingSet.NumFeatures; ++i) {
                 SparseBinaryFeature feature = dataObject.GetFeature(i) as SparseBinaryFeature;
                 // Deep copies keep later edits to the data set's features out of the stored list.

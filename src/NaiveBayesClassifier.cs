@@ -47,23 +47,28 @@ namespace Classifier
 
             for (int samp = 0; samp < dataObject.NumSamples; samp++)
             {
-                // Floor for the total probability, so a sample with near-zero joint likelihood for
-                // every class does not divide by zero.
+                // Floor for the total probability, so it is never divided by zero; the shift below
+                // keeps it at 1 or more.
                 double minValue = 1e-20;
                 DoubleArray probs = new DoubleArray(_numClasses);
                 double totProb = 0.0;
+                double maxLogJointProb = double.NegativeInfinity;
                 int tmpClassNum = 0;
                 foreach (object classNum in classLabels)
                 {
                     NaiveBayesClassifier.PriorCounts priorCounts = _priorCounts[classNum];
                     double logProbSampleGivenClass = LogProbSampleGivenClass(dataObject, samp, classNum);
                     double logJointProb = priorCounts.LogClassPrior + logProbSampleGivenClass;
-                    // Exp of a large negative log-probability underflows to 0; when it does for
-                    // every class, the else branch runs and the row comes out all zero rather than
-                    // NaN.
-                    probs[tmpClassNum] = Math.Exp(logJointProb);
-                    totProb += probs[tmpClassNum];
+                    probs[tmpClassNum] = logJointProb;
+                    maxLogJointProb = Math.Max(maxLogJointProb, logJointProb);
                     tmpClassNum++;
+                }
+                // Exp of a large negative log-probability underflows to 0, so each is taken
+                // relative to the largest; the largest class then contributes 1.
+                for (int i = 0; i < tmpClassNum; i++)
+                {
+                    probs[i] = Math.Exp(probs[i] - maxLogJointProb);
+                    totProb += probs[i];
                 }
 
                 // Normalize

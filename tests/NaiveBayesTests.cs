@@ -21,6 +21,27 @@ namespace Classifier.Tests
                 for (int i = 0; i < set.NumSamples; i++)
                     Assert.Equal(set.GetTarget(i), classifier.EvaluateSample((dynamic)set, i));
             }
+
+            // The smoothed probabilities of each feature's three values sum to one.
+            DiscreteNaiveBayesClassifier dense = new DiscreteNaiveBayesClassifier();
+            dense.Train(DenseDiscreteSet());
+            for (int label = 0; label < 2; label++)
+                for (int f = 0; f < 3; f++)
+                    Assert.Equal(1.0, Enumerable.Range(0, 3).Sum(v => dense.ProbDiscreteFeatureGivenClass(label, 3 * f + v, f)), 1e-12);
+
+            // 400 copies of each feature: every class's joint probability underflows a double.
+            int[,] values = SeparableValues();
+            IntArray data = new IntArray(20, 1200);
+            for (int i = 0; i < 20; i++)
+                for (int f = 0; f < 1200; f++)
+                    data[i, f] = values[i, f % 3];
+            DenseDiscreteDataSet many = new DenseDiscreteDataSet(new DenseDiscreteDataObject(data, DiscreteFeatures(Enumerable.Repeat(3, 1200).ToArray())), ClassTargets(20, 2));
+            DiscreteNaiveBayesClassifier manyClassifier = new DiscreteNaiveBayesClassifier();
+            manyClassifier.Train(many);
+            ClassifierOutput output = manyClassifier.Evaluate(many.DataObject);
+            AssertClassifies(output, many);
+            for (int i = 0; i < 20; i++)
+                Assert.Equal(1.0, output.GetRow(i)[0] + output.GetRow(i)[1], 1e-12);
         }
 
         [Fact]
