@@ -216,12 +216,8 @@ namespace Classifier
             {
                 double logProb = LogProbSampleGivenClass(dataSet, sampleNum, c);
                 PriorCounts priorCount = _priorCounts[c];
-                // ll is the log of the sum over classes of p(xn|Ck) * p(Ck), summed relative to the
-                // larger term so that Exp does not underflow.
-                double logJoint = priorCount.LogClassPrior + logProb; // p(xn|Ck) * p(Ck)
-                double max = Math.Max(ll, logJoint);
-                if (max > double.NegativeInfinity)
-                    ll = max + Math.Log(Math.Exp(ll - max) + Math.Exp(logJoint - max));
+                // ll is the log of the sum over classes of p(xn|Ck) * p(Ck).
+                ll = LogSumExp(ll, priorCount.LogClassPrior + logProb);
             }
             return (ll);
         }
@@ -243,10 +239,7 @@ namespace Classifier
             {
                 double logProb = LogProbSampleGivenClass(dataSet, sampleNum, c);
                 PriorCounts priorCount = _priorCounts[c];
-                double logJoint = priorCount.LogClassPrior + logProb; // p(xn|Ck) * p(Ck)
-                double max = Math.Max(ll, logJoint);
-                if (max > double.NegativeInfinity)
-                    ll = max + Math.Log(Math.Exp(ll - max) + Math.Exp(logJoint - max));
+                ll = LogSumExp(ll, priorCount.LogClassPrior + logProb); // p(xn|Ck) * p(Ck)
             }
             return (ll);
         }
@@ -268,12 +261,20 @@ namespace Classifier
             {
                 double logProb = LogProbSampleGivenClass(dataSet, sampleNum, c);
                 PriorCounts priorCount = _priorCounts[c];
-                double logJoint = priorCount.LogClassPrior + logProb; // p(xn|Ck) * p(Ck)
-                double max = Math.Max(ll, logJoint);
-                if (max > double.NegativeInfinity)
-                    ll = max + Math.Log(Math.Exp(ll - max) + Math.Exp(logJoint - max));
+                ll = LogSumExp(ll, priorCount.LogClassPrior + logProb); // p(xn|Ck) * p(Ck)
             }
             return (ll);
+        }
+
+        /// <summary>
+        /// log(exp(a) + exp(b)), taken relative to the larger term so that Exp does not underflow.
+        /// </summary>
+        static double LogSumExp(double a, double b)
+        {
+            double max = Math.Max(a, b);
+            if (max == double.NegativeInfinity)
+                return max;
+            return max + Math.Log(Math.Exp(a - max) + Math.Exp(b - max));
         }
 
         /// <summary>
