@@ -80,9 +80,8 @@ namespace Classifier
             set
             {
                 // Updates the data set and data object together so rows and targets stay in step.
-                var tmpDataObj = this._dataObject;
                 this._permutationArray = value;
-                tmpDataObj.PermutationArray = value;
+                this._dataObject.PermutationArray = value;
             }
         }
 
@@ -94,22 +93,22 @@ namespace Classifier
         {
             var rowPermutation = new List<int>();
 
-            var subStrings = new List<object>();
+            var subTargets = new List<object>();
 
             for (int sampleNum = 0; sampleNum < this.NumSamples; sampleNum++)
             {
-                var tmpTarget = this.GetTarget(sampleNum);
-                if (desiredTargets.Contains(tmpTarget))
+                var target = this.GetTarget(sampleNum);
+                if (desiredTargets.Contains(target))
                 {
                     rowPermutation.Add(this._permutationArray[sampleNum]);
-                    subStrings.Add(tmpTarget);
+                    subTargets.Add(target);
                 }
             }
 
-            IArray<object> targetArray = new ObjArray(subStrings.Count);
-            for (int j = 0; j < subStrings.Count; j++)
+            IArray<object> targetArray = new ObjArray(subTargets.Count);
+            for (int j = 0; j < subTargets.Count; j++)
             {
-                targetArray[j] = subStrings[j];
+                targetArray[j] = subTargets[j];
             }
 
             var contDataObj = this.DataObject as DenseContinuousDataObject;

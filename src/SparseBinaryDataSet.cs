@@ -98,9 +98,8 @@ namespace Classifier
             {
                 // The data set and its data object must hold the same permutation, or samples and
                 // targets would stop matching.
-                var tmpDataObj = this._dataObject;
                 this._permutationArray = value;
-                tmpDataObj.PermutationArray = value;
+                this._dataObject.PermutationArray = value;
             }
         }
 
@@ -112,25 +111,25 @@ namespace Classifier
         {
             var rowPermutation = new List<int>();
 
-            var subStrings = new List<object>();
+            var subTargets = new List<object>();
 
             for (int sampleNum = 0; sampleNum < this.NumSamples; sampleNum++)
             {
-                var tmpTarget = this.GetTarget(sampleNum);
-                if (desiredTargets.Contains(tmpTarget))
+                var target = this.GetTarget(sampleNum);
+                if (desiredTargets.Contains(target))
                 {
                     // The underlying row index is kept, not the sample number, so the sub data
                     // object reads the original rows.
                     rowPermutation.Add(this._permutationArray[sampleNum]);
-                    subStrings.Add(tmpTarget);
+                    subTargets.Add(target);
                 }
             }
 
             // Targets are repacked densely to line up with the new row permutation.
-            IArray<object> targetArray = new ObjArray(subStrings.Count);
-            for (int j = 0; j < subStrings.Count; j++)
+            IArray<object> targetArray = new ObjArray(subTargets.Count);
+            for (int j = 0; j < subTargets.Count; j++)
             {
-                targetArray[j] = subStrings[j];
+                targetArray[j] = subTargets[j];
             }
 
             var binDataObj = this.DataObject as SparseBinaryDataObject;
@@ -159,8 +158,8 @@ namespace Classifier
             var rand = new Random();
             for (int index = 0; index < this.NumSamples; index++)
             {
-                var rand_index = rand.NextDouble();
-                if (rand_index < trainingPercentage)
+                var randomValue = rand.NextDouble();
+                if (randomValue < trainingPercentage)
                     trainingIndexes.Add(this._permutationArray[index]);
                 else
                     testIndexes.Add(this._permutationArray[index]);
@@ -208,10 +207,10 @@ namespace Classifier
             var rand = new Random();
             for (int index = 0; index < this.NumSamples; index++)
             {
-                var rand_index = rand.NextDouble();
-                if (rand_index < trainingPercentage)
+                var randomValue = rand.NextDouble();
+                if (randomValue < trainingPercentage)
                     trainingIndexes.Add(this._permutationArray[index]);
-                else if (rand_index < (trainingPercentage + validationPercentage))
+                else if (randomValue < (trainingPercentage + validationPercentage))
                     validationIndexes.Add(this._permutationArray[index]);
                 else
                     testIndexes.Add(this._permutationArray[index]);
@@ -241,10 +240,6 @@ namespace Classifier
 
             var testDataObj = new SparseBinaryDataObject(binDataObj, testPermutations);
             testDataSet = new SparseBinaryDataSet(testDataObj, this._target);
-            
-            trainingDataSet = new SparseBinaryDataSet(trainingDataObj, this._target);
-            validationDataSet = new SparseBinaryDataSet(validationDataObj, this._target);
-            testDataSet = new SparseBinaryDataSet(testDataObj, this._target);            
         }
     }
 }

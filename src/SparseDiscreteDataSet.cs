@@ -114,9 +114,8 @@ namespace Classifier
             {
                 // Sets both the data set and its data object to the same array, keeping sample
                 // lookups and target lookups aligned.
-                var tmpDataObj = this._dataObject;
                 this._permutationArray = value;
-                tmpDataObj.PermutationArray = value;
+                this._dataObject.PermutationArray = value;
             }
         }
 
@@ -186,26 +185,26 @@ namespace Classifier
         {
             var rowPermutation = new List<int>();
 
-            var subStrings = new List<object>();
+            var subTargets = new List<object>();
 
             for (int sampleNum = 0; sampleNum < this.NumSamples; sampleNum++)
             {
-                var tmpTarget = this.GetTarget(sampleNum);
-                if (desiredTargets.Contains(tmpTarget))
+                var target = this.GetTarget(sampleNum);
+                if (desiredTargets.Contains(target))
                 {
                     // Stores the underlying row index so the data object can fetch the original
                     // row.
                     rowPermutation.Add(this._permutationArray[sampleNum]);
-                    subStrings.Add(tmpTarget);
+                    subTargets.Add(target);
                 }
             }
 
             // The new targets are packed densely, one per kept sample, in the same order as
             // rowPermutation.
-            IArray<object> targetArray = new ObjArray(subStrings.Count);
-            for (int j = 0; j < subStrings.Count; j++)
+            IArray<object> targetArray = new ObjArray(subTargets.Count);
+            for (int j = 0; j < subTargets.Count; j++)
             {
-                targetArray[j] = subStrings[j];
+                targetArray[j] = subTargets[j];
             }
 
             var disDataObj = this.DataObject as SparseDiscreteDataObject;
