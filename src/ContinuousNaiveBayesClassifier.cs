@@ -60,13 +60,13 @@ namespace Classifier {
         if (! _Gmm.ContainsKey(label)) {
           switch (type) {
             case GaussianType.SphericalCovariance:
-              _Gmm[label] = (Gmm) new SphericalCovarianceGmm(_numMixtures, numDimension);
+              _Gmm[label] = new SphericalCovarianceGmm(_numMixtures, numDimension);
               break;
             case GaussianType.DiagonalCovariance:
-              _Gmm[label] = (Gmm) new DiagonalCovarianceGmm(_numMixtures, numDimension);
+              _Gmm[label] = new DiagonalCovarianceGmm(_numMixtures, numDimension);
               break;
             case GaussianType.FullCovariance:
-              _Gmm[label] = (Gmm) new FullCovarianceGmm(_numMixtures, numDimension);
+              _Gmm[label] = new FullCovarianceGmm(_numMixtures, numDimension);
               break;
           }
           // Each new label goes into _Gmm and _priorCounts together, which keeps their key sets
@@ -131,7 +131,6 @@ namespace Classifier {
 
 
     public double LogProbSampleGivenClass(DenseContinuousDataSet dataSet, int sampleNum, object classNum) {
-      DenseContinuousDataObject dataObject = dataSet.DataObject as DenseContinuousDataObject;
       DoubleArray xVal = null;
       object target;
       

@@ -63,7 +63,6 @@ namespace Classifier
         /// </summary>
         internal void Initialize(DataSet trainingSet)
         {
-            DenseDiscreteDataSet dts = trainingSet as DenseDiscreteDataSet;
             DataObject dObj = trainingSet.DataObject;
 
             _discreteFeatureList = new List<DiscreteFeature>();
@@ -78,8 +77,7 @@ namespace Classifier
                     SparseBinaryFeature df = (SparseBinaryFeature)dObj.GetFeature(f);
                     SparseBinaryFeature dfCopy = (SparseBinaryFeature)df.CopyDeep();
                     _sparseBinaryFeatureList.Add(dfCopy);
-                    SparseBinaryFeature dur = (dObj.GetFeature(f) as SparseBinaryFeature);
-                    totalNumFeatureVals += dur.TotalNumIndexes;
+                    totalNumFeatureVals += df.TotalNumIndexes;
                 }
             }
             else
@@ -89,8 +87,7 @@ namespace Classifier
                     DiscreteFeature df = (DiscreteFeature)dObj.GetFeature(f);
                     DiscreteFeature dfCopy = (DiscreteFeature)df.CopyDeep();
                     _discreteFeatureList.Add(dfCopy);
-                    DiscreteFeature dur = (dObj.GetFeature(f) as DiscreteFeature);
-                    totalNumFeatureVals += dur.TotalNumIndexes;
+                    totalNumFeatureVals += df.TotalNumIndexes;
                 }
             }
             for (int s = 0; s < trainingSet.NumSamples; s++)
@@ -114,7 +111,6 @@ namespace Classifier
 
         public void Train(DenseDiscreteDataSet trainingSet)
         {
-            DenseDiscreteDataSet ddSet = trainingSet;
             DenseDiscreteDataObject ddobj = trainingSet.DataObject as DenseDiscreteDataObject;
             // Initialize has to run before the prior and the counting, so that every target
             // already has a count array.
@@ -125,7 +121,7 @@ namespace Classifier
             {
                 IntArray dta;
                 object dtrg;
-                ddSet.GetDataSampleShallow(i, out dta, out dtrg);
+                trainingSet.GetDataSampleShallow(i, out dta, out dtrg);
                 int featureOffset = 0;
                 for (int f = 0; f < trainingSet.NumFeatures; f++)
                 {
@@ -141,7 +137,6 @@ namespace Classifier
 
         public void Train(SparseDiscreteDataSet trainingSet)
         {
-            SparseDiscreteDataSet sdSet = trainingSet;
             SparseDiscreteDataObject sdobj = trainingSet.DataObject as SparseDiscreteDataObject;
             this.Initialize(trainingSet);
             this.UpdateClassPrior(trainingSet);
@@ -163,8 +158,6 @@ namespace Classifier
 
         public void Train(SparseBinaryDataSet trainingSet)
         {
-            SparseBinaryDataSet sdSet = trainingSet;
-            SparseBinaryDataObject sdobj = trainingSet.DataObject as SparseBinaryDataObject;
             this.Initialize(trainingSet);
             this.UpdateClassPrior(trainingSet);
 
@@ -172,7 +165,7 @@ namespace Classifier
             {
                 IEnumerable<ArrayEntry<bool>> dta;
                 object dtrg;
-                sdSet.GetDataSample(i, out dta, out dtrg);
+                trainingSet.GetDataSample(i, out dta, out dtrg);
                 foreach (ArrayEntry<bool> d in dta)
                 {
                     // Only true entries are counted. The column is used directly as the slot

@@ -123,9 +123,9 @@ namespace Classifier
         {
             GeneralDataObject dataObject = trainingSet.DataObject as GeneralDataObject;
             int count = 0;
-            foreach (DataObject dataObject2 in dataObject.DataObjectList)
+            foreach (DataObject individualDataObject in dataObject.DataObjectList)
             { 
-                if (dataObject2 is DenseDiscreteDataObject)
+                if (individualDataObject is DenseDiscreteDataObject)
                 {
                     DenseDiscreteDataSet denseDataSet = trainingSet.GetIndividualDataSet(count)
                         as DenseDiscreteDataSet;
@@ -133,7 +133,7 @@ namespace Classifier
                     nbClass.Train(denseDataSet);
                     _nbClassList.Add(nbClass);
                 } 
-                else if (dataObject2 is SparseDiscreteDataObject)
+                else if (individualDataObject is SparseDiscreteDataObject)
                 {
                     SparseDiscreteDataSet sparseDataSet = trainingSet.GetIndividualDataSet(count)
                         as SparseDiscreteDataSet;
@@ -141,7 +141,7 @@ namespace Classifier
                     nbClass.Train(sparseDataSet);
                     _nbClassList.Add(nbClass);
                 }
-                else if (dataObject2 is SparseBinaryDataObject)
+                else if (individualDataObject is SparseBinaryDataObject)
                 {
                     SparseBinaryDataSet sparseDataSet = trainingSet.GetIndividualDataSet(count)
                         as SparseBinaryDataSet;
@@ -149,7 +149,7 @@ namespace Classifier
                     nbClass.Train(sparseDataSet);
                     _nbClassList.Add(nbClass);
                 }
-                else if (dataObject2 is DenseContinuousDataObject)
+                else if (individualDataObject is DenseContinuousDataObject)
                 {
                     DenseContinuousDataSet denseDataSet = trainingSet.GetIndividualDataSet(count)
                         as DenseContinuousDataSet;
@@ -160,7 +160,7 @@ namespace Classifier
                     nbClass.Train(denseDataSet);
                     _nbClassList.Add(nbClass);
                 } 
-                else if (dataObject2 is SparseContinuousDataObject)
+                else if (individualDataObject is SparseContinuousDataObject)
                 {
                     SparseContinuousDataSet sparseDataSet = trainingSet.GetIndividualDataSet(count)
                         as SparseContinuousDataSet;

@@ -147,12 +147,12 @@ namespace Classifier
             {
                 PriorCounts priorCounts = _priorCounts[classNum];
                 priorCounts.ClassPrior = priorCounts.ClassPriorCount;
-                priorCounts.ClassPrior /= (numPrevTrainingSamples + (double)numSamples);
+                priorCounts.ClassPrior /= (numPrevTrainingSamples + numSamples);
                 priorCounts.LogClassPrior = Math.Log(priorCounts.ClassPrior);
                 priorCounts.PrevClassPriorCount = priorCounts.ClassPriorCount;
             }
 
-            numPrevTrainingSamples += (double)numSamples;
+            numPrevTrainingSamples += numSamples;
         }
 
         /// <summary>
@@ -168,7 +168,6 @@ namespace Classifier
         /// </summary>
         public virtual IntArray[] Train(DataObject dataObj, IntArray target)
         {
-            IntArray[] ret = new IntArray[1];
             throw new Exception("Should not reach this code.");
         }
 
