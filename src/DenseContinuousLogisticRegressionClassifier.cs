@@ -38,8 +38,8 @@ namespace Classifier
                     {  // This is a hack to go from single logistic regression for 2 classes to 2 logistic regressions
                         DoubleArray wts;
                         double thresh;
-                        (_logReg[_logReg.Keys.ElementAt(0)] as DenseContinuousLogisticRegression).CopyDeepWeightsAndThresh(out wts, out thresh);
-                        (_logReg[_logReg.Keys.ElementAt(1)] as DenseContinuousLogisticRegression).SetWeightsAndThresh(wts, thresh);
+                        _logReg[_logReg.Keys.ElementAt(0)].CopyDeepWeightsAndThresh(out wts, out thresh);
+                        _logReg[_logReg.Keys.ElementAt(1)].SetWeightsAndThresh(wts, thresh);
                     }
                     DenseContinuousLogisticRegression lr = new DenseContinuousLogisticRegression(target, dts.DataObject.NumDim);
                     lr.StepSizeForClass = _stepSizeForClass;
@@ -47,7 +47,7 @@ namespace Classifier
                     lr.ProbabilityThreshold = _probabilityThresholdForTest;
                     lr.MaximumNumberTrainingEpochs = _maximumNumberTrainingEpochs;
                     lr.L2RegularizationThreshold = _l2RegularizationConstant;
-                    _logReg[target] = lr as LogisticRegression;
+                    _logReg[target] = lr;
                 }
             }
             int numLogReg = _logReg.Count;

@@ -30,9 +30,9 @@ namespace Classifier
             List<bool> yList = new List<bool>();
             if (trainingSet is SparseBinaryDataSet)
             {
-                SparseBinaryDataSet traningSet2 = trainingSet as SparseBinaryDataSet;
-                traningSet2.RandomizePermutationArray();
-                SparseBinaryDataObject tSet = traningSet2.DataObject as SparseBinaryDataObject;
+                SparseBinaryDataSet sparseTrainingSet = trainingSet as SparseBinaryDataSet;
+                sparseTrainingSet.RandomizePermutationArray();
+                SparseBinaryDataObject tSet = sparseTrainingSet.DataObject as SparseBinaryDataObject;
                 for (int i = 0; i < tSet.NumSamples; i++)
                 {
                     IEnumerable<ArrayEntry<bool>> features = tSet.GetDataSampleShallow(i);
@@ -43,11 +43,11 @@ namespace Classifier
                         t.Add(1.0, feature.Col);
                     }
                     tList.Add(t);
-                    if (traningSet2.GetTarget(i).Equals(1))
+                    if (sparseTrainingSet.GetTarget(i).Equals(1))
                     {
                         yList.Add(true);
                     }
-                    else if (traningSet2.GetTarget(i).Equals(0))
+                    else if (sparseTrainingSet.GetTarget(i).Equals(0))
                     {
                         yList.Add(false);
                     }
@@ -76,9 +76,9 @@ namespace Classifier
             List<bool> yList = new List<bool>();
             if (trainingSet is SparseBinaryDataSet)
             {
-                SparseBinaryDataSet traningSet2 = trainingSet as SparseBinaryDataSet;
-                traningSet2.RandomizePermutationArray();
-                SparseBinaryDataObject tSet = traningSet2.DataObject as SparseBinaryDataObject;
+                SparseBinaryDataSet sparseTrainingSet = trainingSet as SparseBinaryDataSet;
+                sparseTrainingSet.RandomizePermutationArray();
+                SparseBinaryDataObject tSet = sparseTrainingSet.DataObject as SparseBinaryDataObject;
                 for (int i = 0; i < tSet.NumSamples; i++)
                 {
                     IEnumerable<ArrayEntry<bool>> features = tSet.GetDataSampleShallow(i);
@@ -88,11 +88,11 @@ namespace Classifier
                         t.Add(1.0, feature.Col);
                     }
                     tList.Add(t);
-                    if (traningSet2.GetTarget(i).Equals(1))
+                    if (sparseTrainingSet.GetTarget(i).Equals(1))
                     {
                         yList.Add(true);
                     }
-                    else if (traningSet2.GetTarget(i).Equals(0))
+                    else if (sparseTrainingSet.GetTarget(i).Equals(0))
                     {
                         yList.Add(false);
                     }
@@ -110,9 +110,9 @@ namespace Classifier
             List<bool> yListV = new List<bool>();
             if (validationSet is SparseBinaryDataSet)
             {
-                SparseBinaryDataSet traningSet2 = validationSet as SparseBinaryDataSet;
-                traningSet2.RandomizePermutationArray();
-                SparseBinaryDataObject tSet = traningSet2.DataObject as SparseBinaryDataObject;
+                SparseBinaryDataSet sparseValidationSet = validationSet as SparseBinaryDataSet;
+                sparseValidationSet.RandomizePermutationArray();
+                SparseBinaryDataObject tSet = sparseValidationSet.DataObject as SparseBinaryDataObject;
                 for (int i = 0; i < tSet.NumSamples; i++)
                 {
                     IEnumerable<ArrayEntry<bool>> features = tSet.GetDataSampleShallow(i);
@@ -122,11 +122,11 @@ namespace Classifier
                         t.Add(1.0, feature.Col);
                     }
                     tListV.Add(t);
-                    if (traningSet2.GetTarget(i).Equals(1))
+                    if (sparseValidationSet.GetTarget(i).Equals(1))
                     {
                         yListV.Add(true);
                     }
-                    else if (traningSet2.GetTarget(i).Equals(0))
+                    else if (sparseValidationSet.GetTarget(i).Equals(0))
                     {
                         yListV.Add(false);
                     }
@@ -184,9 +184,7 @@ namespace Classifier
             List<double> ys;
             ClassifierOutput clsOut = new ClassifierOutput();
             DoubleArray outValue;
-            DoubleArray inputValue = new DoubleArray(dataObject.NumSamples);
             List<trainingExample> tExampleList = new List<trainingExample>();
-            List<bool> yList = new List<bool>();
             List<object> inputTargets = new List<object>();
             inputTargets.Add(0);
             inputTargets.Add(1);

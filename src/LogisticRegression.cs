@@ -60,19 +60,19 @@ namespace Classifier
         /// </summary>
         protected LogisticRegression(SerializationInfo info, StreamingContext context)
         {
-            _version = (double)info.GetDouble("version");
+            _version = info.GetDouble("version");
             // The label is read back as an object, so Equals against targets needs the same
             // runtime type as when it was saved.
-            _label = (object)info.GetValue("label", System.Type.GetType("System.Object"));
-            _stepSizeForClass = (double)info.GetDouble("classStepSize");
-            _stepSizeForRest = (double)info.GetDouble("restStepSize");
-            _probabilityThresholdForTest = (double)info.GetDouble("probThresh");
-            _maximumNumberTrainingEpochs = (int)info.GetInt32("maxEpochs");
-            _l2RegularizationConstant = (double)info.GetDouble("l2RegConst");
+            _label = info.GetValue("label", System.Type.GetType("System.Object"));
+            _stepSizeForClass = info.GetDouble("classStepSize");
+            _stepSizeForRest = info.GetDouble("restStepSize");
+            _probabilityThresholdForTest = info.GetDouble("probThresh");
+            _maximumNumberTrainingEpochs = info.GetInt32("maxEpochs");
+            _l2RegularizationConstant = info.GetDouble("l2RegConst");
             byte[] b = (byte[])info.GetValue("weights", System.Type.GetType("System.Byte[]"));
             MemoryStream ms = new MemoryStream(b);
             _weights = new DoubleArray(ms);
-            _thresh = (double)info.GetDouble("thresh");
+            _thresh = info.GetDouble("thresh");
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace Classifier
         {
             double y;
             int maxClassificationErrors = int.MaxValue;
-            int clErrors, samp3, i;
+            int clErrors, samp, i;
             double delta;
             IntArray saveIndexes, unsortedIndexes;
 
@@ -162,22 +162,22 @@ namespace Classifier
 
             for (i = 0; i < this._maximumNumberTrainingEpochs; i++)
             {
-                IntArray tmp = (IntArray)trainingDataSet.RandomizePermutationArray();
-                for (samp3 = 0; samp3 < trainingDataSet.NumSamples; samp3++)
+                trainingDataSet.RandomizePermutationArray();
+                for (samp = 0; samp < trainingDataSet.NumSamples; samp++)
                 {
-                    object obj = trainingDataSet.GetTarget(samp3);
+                    object obj = trainingDataSet.GetTarget(samp);
                     if (this._label.Equals(obj))
                         y = 1.0;
                     else
                         y = 0.0;
-                    double fx = this.Eval(trainingDataSet.DataObject, samp3);
+                    double fx = this.Eval(trainingDataSet.DataObject, samp);
                     // Positive and negative samples have separate step sizes, so an unbalanced
                     // class ratio can be weighted.
                     if (y > 0.5)
                         delta = this._stepSizeForClass * (y - fx);
                     else
                         delta = this._stepSizeForRest * (y - fx);
-                    this.UpdateWeights(trainingDataSet, samp3, delta);
+                    this.UpdateWeights(trainingDataSet, samp, delta);
                     // The bias moves by the same delta as the weights; its input is an implicit
                     // constant 1.
                     this._thresh = this._thresh + delta;
@@ -248,7 +248,6 @@ namespace Classifier
             for (; epoch < maxNumEpochs; epoch++)
             {
                 // Random permutation for each label class.
-                IntArray tmp = (IntArray)
                 labeledTrainingDataSet.RandomizePermutationArray();
 
                 for (int samp = 0; samp < labeledTrainingDataSet.NumSamples; samp++)
@@ -328,7 +327,7 @@ namespace Classifier
             IntArray sortedIndexes;
             // Ascending sort, so index 0 is the snapshot with the smallest score. Snapshot 0 is
             // scored on labeled error alone.
-            DoubleArray tmpVal = classDist.SortIndex(out sortedIndexes);
+            classDist.SortIndex(out sortedIndexes);
             // The snapshot is assigned without a copy; it is already a deep copy made in the loop.
             this._weights = weightVectors[sortedIndexes[0]];
             this._thresh = threshes[sortedIndexes[0]];
@@ -345,10 +344,10 @@ namespace Classifier
         private int Test(DataSet dataSet, double probThresh)
         {
             int clErrors = 0;
-            for (int samp2 = 0; samp2 < dataSet.NumSamples; samp2++)
+            for (int samp = 0; samp < dataSet.NumSamples; samp++)
             {
-                double fx = this.Eval(dataSet.DataObject, samp2);
-                object obj = dataSet.GetTarget(samp2);
+                double fx = this.Eval(dataSet.DataObject, samp);
+                object obj = dataSet.GetTarget(samp);
                 if (this._label.Equals(obj))
                 {
                     if (fx < probThresh) clErrors++;

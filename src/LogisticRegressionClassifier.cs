@@ -254,8 +254,8 @@ namespace Classifier {
         }
 
         protected override void UpdateWeights(DataSet dataSet, int samp, double value) {
-            DenseContinuousDataSet dataSet2 = dataSet as DenseContinuousDataSet;
-            DenseContinuousDataObject dataObject = dataSet2.DataObject as DenseContinuousDataObject;
+            DenseContinuousDataSet denseDataSet = dataSet as DenseContinuousDataSet;
+            DenseContinuousDataObject dataObject = denseDataSet.DataObject as DenseContinuousDataObject;
 
             DoubleArray dataSample = dataObject.GetDataSampleShallow(samp);
 
@@ -394,16 +394,16 @@ namespace Classifier {
                     throw new ArgumentException("DataObject features do not match Logistic Regression Classifier's features");
 
                 output = new ClassifierOutput();
-                List<object> _labels = new List<object>();
+                List<object> labels = new List<object>();
 
                 // list of output targets
                 foreach(object label in _logReg.Keys)
-                    _labels.Add(_logReg[label].Target);
-                output.SetInputTargets(_labels);
+                    labels.Add(_logReg[label].Target);
+                output.SetInputTargets(labels);
 
                 if(_numLogReg == 1) {
                     // EvalAll fills eval for all samples in one call.
-                    _logReg[_labels[0]].EvalAll(dataObject, ref eval);
+                    _logReg[labels[0]].EvalAll(dataObject, ref eval);
 
                     for(int samp = 0; samp < dataObject.NumSamples; ++samp) {
                         probabilityOutput = new DoubleArray(_logReg.Count);

@@ -40,9 +40,9 @@ namespace Classifier {
       // Decay shrinks every weight by the factor 1 - c before the step; for example, c = 0.01
       // multiplies each weight by 0.99. Then value is added to each active column.
       if(_l2RegularizationConstant != 0) {
-        double temp = (1.0 - _l2RegularizationConstant);
+        double scale = (1.0 - _l2RegularizationConstant);
         for(int i = 0; i < _weights.Length; i++) {
-          _weights[i] *= temp;
+          _weights[i] *= scale;
         }
       }
 			foreach (var val in xVal){
