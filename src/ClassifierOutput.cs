@@ -94,9 +94,9 @@ namespace Classifier {
 
         // Determine if the equal error rate threshold is used
         if (useEqualErrorRateThreshold) {
-          double temp2;
-          double temp3;
-          double temp4;
+          double falsePositiveEqualErrorRate;
+          double falseNegativeEqualErrorRate;
+          double equalErrorRateProbabilityThreshold;
           List<double> fpList;
           List<double> fnList;
           List<double> precisionList; 
@@ -104,10 +104,10 @@ namespace Classifier {
           List<double> thresholdList; 
           List<double> logOddsList; 
           List<object> logOddsTargetList;
-          RocCurve(testSet, out temp2, out temp3, out temp4, 
+          RocCurve(testSet, out falsePositiveEqualErrorRate, out falseNegativeEqualErrorRate, out equalErrorRateProbabilityThreshold, 
             out fpList, out fnList, out precisionList, out recallList, out thresholdList,
             out logOddsList, out logOddsTargetList);
-          probabilityThreshold = temp4;
+          probabilityThreshold = equalErrorRateProbabilityThreshold;
         }
         for (int i = 0; i < testSet.NumSamples; ++i) {
           // x is true if greater than some threshold indicating target == 1
@@ -142,7 +142,6 @@ namespace Classifier {
           // the lowest class index.
           double maxVal = -1.0e6;
           int maxArg = -1;
-          int trueArg = -1;
 
           // Find the index (arg) corresponding to the maxiumum probability for any class
           for (int j = 0; j < _posteriorProbability[0].Length; ++j) {
@@ -150,7 +149,6 @@ namespace Classifier {
             if (prob > maxVal) {
               maxVal = prob;
               maxArg = j;
-              trueArg = j;
             }
           }
           if (!_trueSortedTargetNames[maxArg].Equals(testSet.GetTarget(i))) {
@@ -178,9 +176,9 @@ namespace Classifier {
 
         // Determine if the equal error rate threshold is used
         if (useEqualErrorRateThreshold) {
-          double temp2;
-          double temp3;
-          double temp4;
+          double falsePositiveEqualErrorRate;
+          double falseNegativeEqualErrorRate;
+          double equalErrorRateProbabilityThreshold;
           List<double> fpList;
           List<double> fnList;
           List<double> precisionList; 
@@ -188,10 +186,10 @@ namespace Classifier {
           List<double> thresholdList; 
           List<double> logOddsList; 
           List<object> logOddsTargetList;
-          RocCurve(testSet, out temp2, out temp3, out temp4, 
+          RocCurve(testSet, out falsePositiveEqualErrorRate, out falseNegativeEqualErrorRate, out equalErrorRateProbabilityThreshold, 
             out fpList, out fnList, out precisionList, out recallList, out thresholdList,
             out logOddsList, out logOddsTargetList);
-          probabilityThreshold = temp4;
+          probabilityThreshold = equalErrorRateProbabilityThreshold;
         }
         for (int i = 0; i < testSet.NumSamples; ++i) {
           // x is true if greater than some threshold indicating target == 1
@@ -222,7 +220,6 @@ namespace Classifier {
       for (int i = 0; i < _posteriorProbability.Count; ++i) {
         double maxVal = -1.0e6;
         int maxArg = -1;
-        int trueArg = -1;
 
         // Find the index (arg) corresponding to the maxiumum probability for any class
         for (int j = 0; j < _posteriorProbability[0].Length; ++j) {
@@ -230,7 +227,6 @@ namespace Classifier {
           if (prob > maxVal) {
             maxVal = prob;
             maxArg = j;
-            trueArg = j;
           }
         }
 
@@ -352,8 +348,6 @@ double fnRate = Net0Targ1 * 100.0 / (Net0Targ1 + Net1Targ1);
       out List<double> logOddsList, 
       out List<object> logOddsTargetList)
     {
-      Dictionary<object,int> _trueSortedTargetMap = new Dictionary<object, int>();
-
       // These outputs stay -1 when no threshold has fp above fn.
       falsePositiveEqualErrorRate = -1.0;
       falseNegativeEqualErrorRate = -1.0;
@@ -490,8 +484,6 @@ double fnRate = Net0Targ1 * 100.0 / (Net0Targ1 + Net1Targ1);
      out List<double> thresholdList,
      out List<double> logOddsList,
      out List<object> logOddsTargetList) {
-      Dictionary<object, int> _trueSortedTargetMap = new Dictionary<object, int>();
-
       falsePositiveEqualErrorRate = -1.0;
       falseNegativeEqualErrorRate = -1.0;
       equalErrorRateProbabilityThreshold = -1.0;

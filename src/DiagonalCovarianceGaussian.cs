@@ -164,10 +164,10 @@ namespace Classifier
                     if (object.Equals(fTarget, classNum))
                     {
                         numExamples++;
-                        foreach (ArrayEntry<double> feature2 in features)
+                        foreach (ArrayEntry<double> entry in features)
                         {
-                            newMean[feature2.Col] += feature2.Val;
-                            newCovariance[feature2.Col] += feature2.Val * feature2.Val;
+                            newMean[entry.Col] += entry.Val;
+                            newCovariance[entry.Col] += entry.Val * entry.Val;
                         }
                     }
                 }

@@ -488,7 +488,7 @@ namespace Classifier
     /// </summary>
     public virtual DataObject GetRowDataObject(List<int> desiredRows)
     {
-      return (DataObject)null;
+      return null;
     }
   } // end DataObject
 

@@ -169,15 +169,15 @@ namespace Classifier
                     if (fTarget.Equals(classNum))
                     {
                         numExamples++;
-                        foreach (ArrayEntry<double> feature2 in features)
+                        foreach (ArrayEntry<double> entry in features)
                         {
-                            newMean[feature2.Col] += feature2.Val;
+                            newMean[entry.Col] += entry.Val;
                             for (int j = 0; j < numDimension; j++)
                             {
                                 // Only the row of each nonzero entry is filled through the sparse
                                 // loop, but the other factor is read densely through GetDataValue,
                                 // so every pair that has one nonzero factor is summed once.
-                                newCovariance[feature2.Col, j] += feature2.Val * soDataObject.GetDataValue(i, j);
+                                newCovariance[entry.Col, j] += entry.Val * soDataObject.GetDataValue(i, j);
                             }
                         }
                     }

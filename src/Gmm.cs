@@ -54,24 +54,20 @@ namespace Classifier
         /// </summary>
         public double LogLikelihood(DoubleArray x, bool includePiFlag)
         {
-            var dims = x.Size;
             var logLik = new DoubleArray(numMixtures);
 
             for (int i = 0; i < numMixtures; ++i)
                 logLik[i] = gaussians[i].LogLikelihood(x, includePiFlag) + Math.Log(mixCoeffs[i]);
 
             double max = logLik.Max();
-            var maxLog = max;
 
             logLik = logLik.Sub(max);
-            var ooff = Math.Exp(logLik[0]);
+            var sumExp = Math.Exp(logLik[0]);
 
             for (int i = 1; i < numMixtures; ++i)
-                ooff += Math.Exp(logLik[i]);
+                sumExp += Math.Exp(logLik[i]);
             
-            maxLog += Math.Log(ooff);
-
-            return maxLog;
+            return max + Math.Log(sumExp);
         }
         
         public void Train(DataSet dataSet, object classNum)
